@@ -1,0 +1,12 @@
+namespace DAction360D.Player
+{
+	/// <summary>
+	/// Player-side file kind, separate from the Common FileType; Movie is zero.
+	/// </summary>
+	public enum FileType
+	{
+		Movie,
+		Photo,
+		Unknown
+	}
+}
