@@ -9,7 +9,6 @@ using System.Windows.Media;
 using DAction360D.Models.DataBase;
 using DAction360D.Views;
 using DAction360D.ViewModels;
-using DAction360D.Models.Settings;
 using System.Windows.Controls.Primitives;
 using DAction360D.Views.UserControls;
 using DAction360D.Properties;

@@ -397,7 +397,7 @@ namespace DAction360D.Player
             _timeLabelEnabled = drawTime;
 
             // Labels
-            if(selectMovie == MappingTableType.Panorama && movieType == DAction360D.Common.MovieType.e360TYPE)
+            if(selectMovie == MappingTableType.Panorama && movieType == DAction360D.Common.MovieType.Cabin)
             {
                 drawSpeed = false;
                 if (originalMainPlayer == false)
@@ -415,7 +415,7 @@ namespace DAction360D.Player
 
             // Speed is drawn only for Normal files. The first playlist entry decides this for the
             // whole playlist, so an empty playlist source cannot be used here.
-            DActionPlayerUpdateRenderSettings(_playerPtr, drawSpeed && (attr.FileType == FileType.Normal), drawTime, privacyFilter, 
+            DActionPlayerUpdateRenderSettings(_playerPtr, drawSpeed && (attr.FileType == (int)FileType.Normal), drawTime, privacyFilter, 
                 creditPlayer, (int)selectMovie);
         }
 
@@ -435,7 +435,7 @@ namespace DAction360D.Player
 
             // -1 is passed as the view mode, together with the stored label and filter settings.
             DActionPlayerUpdateRenderSettings(_playerPtr,
-                (_speedLabelEnabled && (attr.FileType == FileType.Normal)),
+                (_speedLabelEnabled && (attr.FileType == (int)FileType.Normal)),
                 _timeLabelEnabled,
                 _privacyFilterEnabled,
                 true, -1);
@@ -502,7 +502,7 @@ namespace DAction360D.Player
             }
             return DActionPlayerTakeScreenshot(_playerPtr,
                 hnsLocationTime, index, _timeLabelEnabled && drawTime,
-                (_speedLabelEnabled && (attr.FileType == FileType.Normal)) && drawSpeed, drawLogo, recordedTime, speed, width, height, (int)selectMovie);
+                (_speedLabelEnabled && (attr.FileType == (int)FileType.Normal)) && drawSpeed, drawLogo, recordedTime, speed, width, height, (int)selectMovie);
 
         }
 
@@ -537,7 +537,7 @@ namespace DAction360D.Player
             // becomes 15,000,000.
             long hnsCaptureStartTime = _msCurrentPosition * 10000;
             var result = DActionPlayerScreenRecordingStartCapture(_playerPtr, hnsCaptureStartTime,
-                _timeLabelEnabled, (_speedLabelEnabled && (attr.FileType == FileType.Normal)),
+                _timeLabelEnabled, (_speedLabelEnabled && (attr.FileType == (int)FileType.Normal)),
                 _VideoWidth, _VideoHeight);
 
             if (result == 0)

@@ -7,6 +7,9 @@ namespace DAction360D.Player
 	{
 		Movie,
 		Photo,
-		Unknown
+		Unknown,
+		EIS,
+		// A loaded movie (FileData.FileType 0) is a Normal file.
+		Normal = Movie
 	}
 }

@@ -21,6 +21,8 @@ using DAction360D.Models.MediaInfo;
 using DAction360D.Player;
 using DAction360D.ViewModels.UserControls;
 using DAction360D.Views;
+using DAction360D.Views.UserControls;
+using FileType = DAction360D.Common.FileType;
 using DAction360D.Properties;
 
 namespace DAction360D.ViewModels
@@ -640,7 +642,7 @@ namespace DAction360D.ViewModels
             {
                 hasError = true;
                 string title = Languages.ErrorCommonTitle;
-                string message = Languages.ErrorUnexpectedMessage + "\n\n" + exception;
+                string message = Languages.ErrorUnexpectedMessage + "\n\n" + progressDialog.Exception;
                 ShowInformationDialog(title, message, MessageBoxImage.Hand);
             }
 

@@ -1,8 +1,6 @@
 using DAction360D.Common;
 using DAction360D.Player;
 using DAction360D.ViewModels.UserControls;
-using DAction360D.ViewModels.Windows;
-using DAction360D.ViewModels.Windows.Popups;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

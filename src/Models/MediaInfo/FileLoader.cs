@@ -14,7 +14,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Threading;
-using DAction360D.Models.WPF;
 using System.Dynamic;
 using System.Globalization;
 
@@ -201,7 +200,7 @@ namespace DAction360D.Models.MediaInfo
                         }
                     }
 
-                    fData.FileType = MovieFileType.Image;
+                    fData.FileType = (int)FileType.MOVIE;
                     fData.MovieType = (int)cmtgData.movieType;
                     if (cmtgData.startTime != 0)
                     {
@@ -222,30 +221,30 @@ namespace DAction360D.Models.MediaInfo
                     switch (fileName.Substring(20, 1))
                     {
                         case "N":
-                            fData.FolderType = FolderType.General;
+                            fData.FolderType = (int)FolderType.NORMAL;
                             break;
                         case "G":
-                            fData.FolderType = FolderType.Important;
-                            fData.RecType = RecordingType.Important;
+                            fData.FolderType = (int)FolderType.EVENT;
+                            fData.RecType = (int)RecType.CRASH;
                             break;
                         case "M":
-                            fData.FolderType = FolderType.Important;
-                            fData.RecType = RecordingType.Manual ;
+                            fData.FolderType = (int)FolderType.EVENT;
+                            fData.RecType = (int)RecType.MANUAL ;
                             break;
                         case "P":
                             // A "P" file counts as protected only when the embedded recording kind
                             // is Important or 3. Otherwise its folder type is Unknown.
-                            if(fData.RecType == RecordingType.Important || fData.RecType == 3)
+                            if(fData.RecType == (int)RecType.CRASH || fData.RecType == 3)
                             {
-                                fData.FolderType = FolderType.Protect;
+                                fData.FolderType = (int)FolderType.PARKING;
                             }
                             else
                             {
-                                fData.FolderType = FolderType.Unknown;
+                                fData.FolderType = (int)FolderType.NONE;
                             }
                             break;
                         default:
-                            fData.FolderType = FolderType.Unknown;
+                            fData.FolderType = (int)FolderType.NONE;
                             break;
                     }
 

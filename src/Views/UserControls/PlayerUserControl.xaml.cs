@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
+using FileType = DAction360D.Player.FileType;
 
 namespace DAction360D.Views.UserControls
 {
