@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 
+using DAction360D.Models.Connection;
 using DAction360D.Models.DataBase;
 using DAction360D.Views;
 using DAction360D.ViewModels;
@@ -247,6 +248,59 @@ namespace DAction360D
             view_model.OnBlurShortCut += this.OnBlurShortCut;
             view_model.OnDisplayDateFormatChanged += this.OnDisplayDateFormatChanged;
             view_model.OnDisplaySpeedFormatChanged += this.OnDisplaySpeedFormatChanged;
+            view_model.OnCheckVersionInfo += this.OnCheckVersionInfo;
+            view_model.OnCheckFirmwareVersionInfo += this.OnCheckFirmwareVersionInfo;
+        }
+
+
+        /// <summary>
+        /// バージョン情報取得イベント: a newer program opens the version-up dialog
+        /// </summary>
+        /// <param name="sender">sender</param>
+        /// <param name="e">EventArgs</param>
+        private void OnCheckVersionInfo(object sender, EventArgs e)
+        {
+            VersionupWindowViewModel.LatestVersionInfo = RequestVersionInfo(VersionInfoApi.VersionInfoUrl);
+            bool result = VersionupWindowViewModel.LatestVersionInfo != null && VersionInfoApi.IsNewerAppVersion(VersionupWindowViewModel.LatestVersionInfo);
+            (DataContext as MainWindowViewModel)?.OnGetVersionInfoCompleted.Execute(result);
+        }
+
+
+        /// <summary>
+        /// ファームウェアバージョン情報取得イベント: a newer firmware opens its dialog
+        /// </summary>
+        /// <param name="sender">sender</param>
+        /// <param name="e">EventArgs</param>
+        private void OnCheckFirmwareVersionInfo(object sender, EventArgs e)
+        {
+            FirmwareVersionupWindowViewModel.LatestVersionInfo = RequestVersionInfo(VersionInfoApi.FirmwareVersionInfoUrl);
+            bool result = FirmwareVersionupWindowViewModel.LatestVersionInfo != null && VersionInfoApi.IsNewerFirmwareVersion(FirmwareVersionupWindowViewModel.LatestVersionInfo);
+            (DataContext as MainWindowViewModel)?.OnGetFirmwareVersionInfoCompleted.Execute(result);
+        }
+
+
+        /// <summary>
+        /// Fetches a version info while the progress dialog shows; a failure or a cancel gives null.
+        /// </summary>
+        /// <param name="url">URL of the version info</param>
+        /// <returns>the version info</returns>
+        private VersionInfo RequestVersionInfo(string url)
+        {
+            WebApiResponse response = null;
+            ProgressDialog progressDialog = new ProgressDialog()
+            {
+                Message = Languages.ProgressDialogMessageVersionInfoRequesting,
+                IsIndeterminate = true,
+                IsCancelable = true,
+                Owner = this
+            };
+            bool? completed = progressDialog.ShowDialogWithProgressAction((cToken) =>
+            {
+                response = VersionInfoApi.GetVersionInfo(url, cToken);
+                cToken.ThrowIfCancellationRequested();
+            });
+
+            return (completed == true && response.IsSuccess) ? (VersionInfo)response.Data : null;
         }
 
 

@@ -325,6 +325,10 @@ namespace DAction360D.Utils
         private MpegSpherical.MpegUtils.MpegBox GetBoxData(long position)
         {
             MpegSpherical.MpegUtils.MpegBox box = new MpegSpherical.MpegUtils.MpegBox();
+            if (position < 0)
+            {
+                return box;
+            }
 
             byte[] boxSize = Read(position, 4);
             byte[] boxType = Read(position + 4, 4);

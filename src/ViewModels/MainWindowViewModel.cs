@@ -1172,6 +1172,8 @@ namespace DAction360D.ViewModels
                 {
                     _OnWindowClosed = new DelegateCommand(() =>
                     {
+                        // Pairs with the startup in OnContentRendered.
+                        PlayerNative.DActionPlayerServiceShutdown();
                     });
                 }
 

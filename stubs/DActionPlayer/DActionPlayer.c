@@ -10,27 +10,29 @@
  *
  * Conventions: entry points are __stdcall (WINAPI), callbacks __cdecl, every C# bool is a
  * 4-byte BOOL, strings are UTF-16, times prefixed "hns" are 100 ns units (1 s = 10,000,000).
- * Status codes reported to the recording and export callbacks (V360TaskStatus on the managed
- * side): 0 = done, 1 = error, 2 = in progress (unused here), 3 = encoding started (recording).
+ * Status codes of the recording and export callbacks (V360TaskStatus on the managed side):
+ * 0 = done, 1 = error, 2 = in progress (not sent), 3 = encoding started (recording only).
+ * Shared state is guarded by one CRITICAL_SECTION per player, never held across a callback.
  */
 #define WIN32_LEAN_AND_MEAN
 #ifndef _WIN32_WINNT
 #define _WIN32_WINNT 0x0601
 #endif
 #include <windows.h>
+#include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
 #include <wchar.h>
 
 #define DAPI __declspec(dllexport)
-
 #define HNS_PER_SEC 10000000LL
-#define DEFAULT_SEGMENT_HNS (60 * HNS_PER_SEC) /* length of a file whose speed list is empty */
+#define DEFAULT_SEGMENT_HNS (60 * HNS_PER_SEC) /* a file whose speed list is empty */
 #define TICK_MS 100                            /* playback clock period */
 #define JOIN_MS 3000                           /* longest wait for a worker thread to end */
 #define ZOOM_MAX 4
 #define TABLE_TYPES 8
 #define PATH_CCH 400
+#define KEEP_POS INT64_MIN /* move_to: stay at the current position */
 
 /* PlayerStatus (src/Player/PlayerStatus.cs) */
 enum { ST_CLOSED, ST_READY, ST_OPEN_PENDING, ST_OPENED, ST_STARTED, ST_PAUSED, ST_STOPPED, ST_CLOSING };
@@ -49,59 +51,46 @@ typedef void (__cdecl *CbGetFileInfo)(LPCWSTR filePath, UINT32 fileIndex, void *
 typedef void (__cdecl *CbPathStatus)(UINT32 status, LPCWSTR outputFilePath, void *userData); /* recording, export */
 typedef void (__cdecl *CbScreenshotCompleted)(BOOL success, LPCWSTR outputFilePath, void *userData);
 
-typedef struct {
-    CbNotifyStatus status;
-    CbProgress progress;
-    CbFloat rate;
-    CbContinuePlaylist continuePlaylist;
-    CbNotifyFileChange fileChange;
-    CbNotifyError error;
-    CbGetFileInfo getFileInfo;
-    CbPathStatus recordingStatus;
-    CbFloat recordingProgress;
-    CbScreenshotCompleted screenshot;
+typedef struct { /* in DActionPlayerSetDelegate order */
+    CbNotifyStatus status; CbProgress progress; CbFloat rate; CbContinuePlaylist continuePlaylist;
+    CbNotifyFileChange fileChange; CbNotifyError error; CbGetFileInfo getFileInfo;
+    CbPathStatus recordingStatus; CbFloat recordingProgress; CbScreenshotCompleted screenshot;
     void *user;
 } Callbacks;
 
 typedef struct {
-    CRITICAL_SECTION cs; /* guards everything below; never held while calling a callback */
+    wchar_t *path;
+    INT64 length;    /* hns */
+    UINT64 fileTime; /* seconds since 1970 */
+} Segment;
+
+typedef struct {
+    CRITICAL_SECTION cs;
     Callbacks cb;
     HWND hwnd;
-
     /* playlist and playback clock */
-    int count;
-    wchar_t **paths;
-    INT64 *lens;       /* hns per file */
-    UINT64 *fileTimes; /* seconds since 1970 per file */
-    INT64 pos;         /* hns in playlist */
-    float rate;
-    int status;
+    Segment *segs;
+    int count, status;
+    INT64 pos; /* hns in the playlist */
+    float rate, screenRate;
     BOOL scrub;
-    float screenRate;
     ULONGLONG lastTick;
     HANDLE clock, quit;
-
     /* view settings, kept only */
-    int tableMode, zoom[TABLE_TYPES], gamma, selectMovie, dateFormat, speedFormat;
+    int tableMode, zoom[TABLE_TYPES], gamma, selectMovie, dateFormat, speedFormat, dragX, dragY;
     float angle, blockScale, viewArea[6];
     BOOL mute, drawSpeed, drawTime, privacyFilter, creditPlayer, privacyCleared;
-    int dragX, dragY;
-
     /* screenshot */
     HANDLE shotThread;
     int shotW, shotH;
     wchar_t shotPath[PATH_CCH];
-
     /* screen recording */
     HANDLE recThread;
     BOOL recCapturing, recCancel;
     INT64 recStart;
-    BOOL recDrawTime, recDrawSpeed;
     UINT32 recW, recH;
-    wchar_t *recSrc;
-    wchar_t recPath[PATH_CCH];
-
-    /* equirectangular export */
+    wchar_t *recSrc, recPath[PATH_CCH];
+    /* equirectangular export (its callbacks are passed per export, not by SetDelegate) */
     HANDLE expThread;
     BOOL expCancel;
     wchar_t *expSrc, *expOut;
@@ -115,18 +104,15 @@ static const wchar_t kWindowClass[] = L"DActionPlayerStubWindow";
 static HINSTANCE g_instance;
 static UINT32 g_crcTable[256];
 
-BOOL WINAPI DllMain(HINSTANCE instance, DWORD reason, LPVOID reserved)
-{
+BOOL WINAPI DllMain(HINSTANCE instance, DWORD reason, LPVOID reserved) {
+    UINT32 n, k, c;
     (void)reserved;
-    if (reason == DLL_PROCESS_ATTACH) {
-        UINT32 n, k, c;
-        g_instance = instance;
-        DisableThreadLibraryCalls(instance);
-        for (n = 0; n < 256; n++) {
-            for (c = n, k = 0; k < 8; k++)
-                c = (c & 1) ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-            g_crcTable[n] = c;
-        }
+    if (reason != DLL_PROCESS_ATTACH) return TRUE;
+    g_instance = instance;
+    DisableThreadLibraryCalls(instance);
+    for (n = 0; n < 256; n++) {
+        for (c = n, k = 0; k < 8; k++) c = (c & 1) ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+        g_crcTable[n] = c;
     }
     return TRUE;
 }
@@ -136,89 +122,82 @@ BOOL WINAPI DllMain(HINSTANCE instance, DWORD reason, LPVOID reserved)
 static void lock(Player *p) { EnterCriticalSection(&p->cs); }
 static void unlock(Player *p) { LeaveCriticalSection(&p->cs); }
 
-static Callbacks get_callbacks(Player *p)
-{
+static Callbacks get_callbacks(Player *p) {
     Callbacks cb;
-    lock(p);
-    cb = p->cb;
-    unlock(p);
+    lock(p); cb = p->cb; unlock(p);
     return cb;
 }
 
-static BOOL flag_set(Player *p, const BOOL *flag)
-{
+static BOOL flag_set(Player *p, const BOOL *flag) {
     BOOL v;
-    lock(p);
-    v = *flag;
-    unlock(p);
+    lock(p); v = *flag; unlock(p);
     return v;
 }
 
-static INT64 total_length(const Player *p)
-{
+static HWND get_hwnd(Player *p) {
+    HWND h;
+    lock(p); h = p->hwnd; unlock(p);
+    return h;
+}
+
+static void repaint(Player *p) {
+    HWND h = get_hwnd(p);
+    if (h) InvalidateRect(h, NULL, TRUE);
+}
+
+static INT64 total_length(const Player *p) {
     INT64 total = 0;
     int i;
-    for (i = 0; i < p->count; i++)
-        total += p->lens[i];
+    for (i = 0; i < p->count; i++) total += p->segs[i].length;
     return total;
 }
 
-/* Segment index holding pos (count must be > 0); *offset gets that segment's start. */
-static int segment_of(const Player *p, INT64 pos, INT64 *offset)
-{
+/* Index of the segment holding pos (count must be > 0); *offset gets that segment's start. */
+static int segment_of(const Player *p, INT64 pos, INT64 *offset) {
     INT64 off = 0;
     int i;
-    for (i = 0; i < p->count - 1; i++) {
-        if (pos < off + p->lens[i])
-            break;
-        off += p->lens[i];
-    }
-    if (offset)
-        *offset = off;
+    for (i = 0; i < p->count - 1 && pos >= off + p->segs[i].length; i++) off += p->segs[i].length;
+    if (offset) *offset = off;
     return i;
 }
 
-static void free_playlist(int count, wchar_t **paths, INT64 *lens, UINT64 *fileTimes)
-{
+static void free_segments(Segment *segs, int count) {
     int i;
-    for (i = 0; paths && i < count; i++)
-        free(paths[i]);
-    free(paths);
-    free(lens);
-    free(fileTimes);
+    for (i = 0; segs && i < count; i++) free(segs[i].path);
+    free(segs);
 }
 
-static void repaint(Player *p)
-{
-    HWND hwnd;
+/* Installs a new playlist (or none) at position 0 with the given status; frees the old one. */
+static void replace_playlist(Player *p, Segment *segs, int count, int status) {
+    Segment *old;
+    int oldCount;
     lock(p);
-    hwnd = p->hwnd;
+    old = p->segs;
+    oldCount = p->count;
+    p->segs = segs;
+    p->count = count;
+    p->pos = 0;
+    p->status = status;
     unlock(p);
-    if (hwnd)
-        InvalidateRect(hwnd, NULL, TRUE);
+    free_segments(old, oldCount);
 }
 
 static BOOL thread_busy(HANDLE h) { return h && WaitForSingleObject(h, 0) == WAIT_TIMEOUT; }
 
-/* Waits for a thread and closes its handle; FALSE when it is still running (or is this thread). */
-static BOOL join_thread(HANDLE *h, DWORD ms)
-{
-    if (!*h)
-        return TRUE;
-    if (GetThreadId(*h) == GetCurrentThreadId() || WaitForSingleObject(*h, ms) != WAIT_OBJECT_0)
-        return FALSE;
+/* Waits for a thread and closes its handle; FALSE when it still runs (or is this very thread). */
+static BOOL join_thread(HANDLE *h, DWORD ms) {
+    if (!*h) return TRUE;
+    if (GetThreadId(*h) == GetCurrentThreadId() || WaitForSingleObject(*h, ms) != WAIT_OBJECT_0) return FALSE;
     CloseHandle(*h);
     *h = NULL;
     return TRUE;
 }
 
 /* <temp folder><prefix><tick>_<handle><ext>; FALSE when the temp folder is unknown. */
-static BOOL temp_name(wchar_t out[PATH_CCH], const wchar_t *prefix, const void *handle, const wchar_t *ext)
-{
+static BOOL temp_name(wchar_t out[PATH_CCH], const wchar_t *prefix, const void *handle, const wchar_t *ext) {
     wchar_t num[24];
     DWORD n = GetTempPathW(MAX_PATH + 1, out);
-    if (n == 0 || n > MAX_PATH)
-        return FALSE;
+    if (n == 0 || n > MAX_PATH) return FALSE;
     wcscat(out, prefix);
     wcscat(out, _ui64tow(GetTickCount64(), num, 10));
     wcscat(out, L"_");
@@ -227,104 +206,88 @@ static BOOL temp_name(wchar_t out[PATH_CCH], const wchar_t *prefix, const void *
     return TRUE;
 }
 
-/* Reports ten progress steps, 0.0 .. 1.0, ~100 ms apart; FALSE as soon as *cancel is set. */
-static BOOL run_progress(Player *p, const BOOL *cancel, CbFloat progress, void *user)
-{
+/* Reports progress 0.0 .. 1.0 in ten steps ~100 ms apart; FALSE as soon as *cancel is set. */
+static BOOL run_progress(Player *p, const BOOL *cancel, CbFloat progress, void *user) {
     int i;
     for (i = 0; i <= 10; i++) {
-        if (i)
-            Sleep(100);
-        if (flag_set(p, cancel))
-            return FALSE;
-        if (progress)
-            progress((float)i / 10.0f, user);
+        if (i) Sleep(100);
+        if (flag_set(p, cancel)) return FALSE;
+        if (progress) progress((float)i / 10.0f, user);
     }
     return TRUE;
 }
 
-/*
- * Moves to pos (clamped to the playlist), optionally sets a new status, then reports a file
- * change (when the segment changed, or always with forceFile), the status and the progress.
- */
-static void move_to(Player *p, INT64 pos, int newStatus, BOOL forceFile)
-{
+/* What a state change reports once the lock is released. */
+typedef struct {
     Callbacks cb;
-    wchar_t *path = NULL;
-    INT64 offset = 0, total;
-    int oldSegment;
+    wchar_t *path; /* the new segment's file, when it changed */
+    INT64 offset, pos;
+    int status, resume; /* -1 and RESUME_NONE report nothing */
+} Report;
 
-    lock(p);
-    total = total_length(p);
-    if (pos > total)
-        pos = total;
-    if (pos < 0)
-        pos = 0;
-    oldSegment = p->count ? segment_of(p, p->pos, NULL) : -1;
-    p->pos = pos;
+/*
+ * Under the lock: moves to pos (clamped to the playlist; KEEP_POS stays put), sets status
+ * unless it is -1, and notes the file change (segment changed, or always with forceFile).
+ */
+static void move_locked(Player *p, INT64 pos, int status, BOOL forceFile, Report *r) {
+    INT64 total = total_length(p);
+    if (pos == KEEP_POS) pos = p->pos;
+    r->pos = pos = pos > total ? total : pos < 0 ? 0 : pos;
+    r->path = NULL;
+    r->offset = 0;
     if (p->count) {
-        int segment = segment_of(p, pos, &offset);
-        if (segment != oldSegment || forceFile)
-            path = _wcsdup(p->paths[segment]);
+        int oldSegment = segment_of(p, p->pos, NULL), segment = segment_of(p, pos, &r->offset);
+        if (segment != oldSegment || forceFile) r->path = _wcsdup(p->segs[segment].path);
     }
-    if (newStatus >= 0) {
-        p->status = newStatus;
+    p->pos = pos;
+    if ((r->status = status) >= 0) {
+        p->status = status;
         p->lastTick = GetTickCount64();
     }
-    cb = p->cb;
-    unlock(p);
-
-    if (path && cb.fileChange)
-        cb.fileChange(path, offset, cb.user);
-    free(path);
-    if (newStatus >= 0 && cb.status)
-        cb.status(newStatus, cb.user);
-    if (cb.progress)
-        cb.progress(pos, cb.user);
+    r->resume = RESUME_NONE;
+    r->cb = p->cb;
 }
 
-static void set_status(Player *p, int status)
-{
-    Callbacks cb;
+/* Outside the lock: file change, ContinuePlaylist, status, progress. */
+static void send_report(Report *r) {
+    Callbacks *cb = &r->cb;
+    if (r->path && cb->fileChange) cb->fileChange(r->path, r->offset, cb->user);
+    free(r->path);
+    /* ContinuePlaylist goes before Paused, so the managed handler still counts this player Started. */
+    if (r->resume != RESUME_NONE && cb->continuePlaylist) cb->continuePlaylist((UINT64)r->resume, cb->user);
+    if (r->status >= 0 && cb->status) cb->status(r->status, cb->user);
+    if (cb->progress) cb->progress(r->pos, cb->user);
+}
+
+static void move_to(Player *p, INT64 pos, int status, BOOL forceFile) {
+    Report r;
     lock(p);
-    p->status = status;
-    p->lastTick = GetTickCount64();
-    cb = p->cb;
+    move_locked(p, pos, status, forceFile, &r);
     unlock(p);
-    if (cb.status)
-        cb.status(status, cb.user);
+    send_report(&r);
 }
 
-static void set_rate(Player *p, float rate)
-{
+static void set_status(Player *p, int status) { move_to(p, KEEP_POS, status, FALSE); }
+
+static void set_rate(Player *p, float rate) {
     Callbacks cb;
-    lock(p);
-    p->rate = rate;
-    cb = p->cb;
-    unlock(p);
-    if (cb.rate)
-        cb.rate(rate, cb.user);
+    lock(p); p->rate = rate; cb = p->cb; unlock(p);
+    if (cb.rate) cb.rate(rate, cb.user);
 }
 
-static int rate_index(float rate)
-{
+static int rate_index(float rate) {
     int i, best = 0;
-    for (i = 1; i < RATE_COUNT; i++) {
-        float d = kRates[i] - rate, bd = kRates[best] - rate;
-        if (d * d < bd * bd)
-            best = i;
-    }
+    for (i = 1; i < RATE_COUNT; i++)
+        if ((kRates[i] - rate) * (kRates[i] - rate) < (kRates[best] - rate) * (kRates[best] - rate)) best = i;
     return best;
 }
 
 /* One step of the playback clock: advances by rate x elapsed wall time while Started. */
-static void clock_tick(Player *p)
-{
-    Callbacks cb;
-    wchar_t *path = NULL;
-    INT64 pos, offset = 0, total;
-    int resume = RESUME_NONE, oldSegment, segment;
+static void clock_tick(Player *p) {
+    Report r;
+    INT64 pos, total;
+    int resume = RESUME_NONE;
     ULONGLONG now = GetTickCount64(), elapsed;
-
     lock(p);
     elapsed = now - p->lastTick;
     p->lastTick = now;
@@ -333,51 +296,22 @@ static void clock_tick(Player *p)
         return;
     }
     total = total_length(p);
-    oldSegment = segment_of(p, p->pos, NULL);
     pos = p->pos + (INT64)((double)p->rate * (double)elapsed * 10000.0);
-    if (pos >= total) {
-        pos = total;
-        if (p->rate > 0)
-            resume = RESUME_END_OF_PLAYLIST;
-    }
-    if (pos <= 0) {
-        pos = 0;
-        if (p->rate < 0)
-            resume = RESUME_END_OF_PLAYLIST_REVERSE;
-    }
-    p->pos = pos;
-    if (resume != RESUME_NONE)
-        p->status = ST_PAUSED;
-    segment = segment_of(p, pos, &offset);
-    if (segment != oldSegment)
-        path = _wcsdup(p->paths[segment]);
-    cb = p->cb;
+    if (pos >= total && p->rate > 0) resume = RESUME_END_OF_PLAYLIST;
+    if (pos <= 0 && p->rate < 0) resume = RESUME_END_OF_PLAYLIST_REVERSE;
+    move_locked(p, pos, resume != RESUME_NONE ? ST_PAUSED : -1, FALSE, &r);
+    r.resume = resume;
     unlock(p);
-
-    if (path && cb.fileChange)
-        cb.fileChange(path, offset, cb.user);
-    free(path);
-    if (cb.progress)
-        cb.progress(pos, cb.user);
-    if (resume != RESUME_NONE) {
-        /* ContinuePlaylist goes first so the managed handler still sees this player Started. */
-        if (cb.continuePlaylist)
-            cb.continuePlaylist((UINT64)resume, cb.user);
-        if (cb.status)
-            cb.status(ST_PAUSED, cb.user);
-    }
+    send_report(&r);
 }
 
-static DWORD WINAPI clock_main(LPVOID arg)
-{
+static DWORD WINAPI clock_main(LPVOID arg) {
     Player *p = (Player *)arg;
-    while (WaitForSingleObject(p->quit, TICK_MS) == WAIT_TIMEOUT)
-        clock_tick(p);
+    while (WaitForSingleObject(p->quit, TICK_MS) == WAIT_TIMEOUT) clock_tick(p);
     return 0;
 }
 
-static LRESULT CALLBACK window_proc(HWND hwnd, UINT msg, WPARAM wParam, LPARAM lParam)
-{
+static LRESULT CALLBACK window_proc(HWND hwnd, UINT msg, WPARAM wParam, LPARAM lParam) {
     if (msg == WM_PAINT) {
         PAINTSTRUCT ps;
         HDC dc = BeginPaint(hwnd, &ps);
@@ -389,19 +323,12 @@ static LRESULT CALLBACK window_proc(HWND hwnd, UINT msg, WPARAM wParam, LPARAM l
 }
 
 /* Destroys the window on its own thread, or asks that thread to (WM_CLOSE -> DestroyWindow). */
-static void close_window(Player *p)
-{
-    HWND hwnd;
-    lock(p);
-    hwnd = p->hwnd;
-    p->hwnd = NULL;
-    unlock(p);
-    if (!hwnd || !IsWindow(hwnd))
-        return;
-    if (GetWindowThreadProcessId(hwnd, NULL) == GetCurrentThreadId())
-        DestroyWindow(hwnd);
-    else
-        PostMessageW(hwnd, WM_CLOSE, 0, 0);
+static void close_window(Player *p) {
+    HWND h;
+    lock(p); h = p->hwnd; p->hwnd = NULL; unlock(p);
+    if (!h || !IsWindow(h)) return;
+    if (GetWindowThreadProcessId(h, NULL) == GetCurrentThreadId()) DestroyWindow(h);
+    else PostMessageW(h, WM_CLOSE, 0, 0);
 }
 
 /* ---- blank PNG -------------------------------------------------------------------------- */
@@ -412,24 +339,19 @@ typedef struct {
     BOOL ok;
 } PngOut;
 
-static void png_bytes(PngOut *o, const void *data, DWORD n)
-{
+static void png_bytes(PngOut *o, const void *data, DWORD n) {
     const BYTE *b = (const BYTE *)data;
     DWORD i, written;
-    for (i = 0; i < n; i++)
-        o->crc = g_crcTable[(o->crc ^ b[i]) & 0xFF] ^ (o->crc >> 8);
-    if (o->ok && (!WriteFile(o->file, data, n, &written, NULL) || written != n))
-        o->ok = FALSE;
+    for (i = 0; i < n; i++) o->crc = g_crcTable[(o->crc ^ b[i]) & 0xFF] ^ (o->crc >> 8);
+    if (o->ok && (!WriteFile(o->file, data, n, &written, NULL) || written != n)) o->ok = FALSE;
 }
 
-static void png_be32(PngOut *o, UINT32 v)
-{
+static void png_be32(PngOut *o, UINT32 v) {
     BYTE b[4] = { (BYTE)(v >> 24), (BYTE)(v >> 16), (BYTE)(v >> 8), (BYTE)v };
     png_bytes(o, b, 4);
 }
 
-static void png_chunk_begin(PngOut *o, UINT32 length, const char *type)
-{
+static void png_chunk_begin(PngOut *o, UINT32 length, const char *type) {
     png_be32(o, length);
     o->crc = 0xFFFFFFFFu;
     png_bytes(o, type, 4);
@@ -437,37 +359,28 @@ static void png_chunk_begin(PngOut *o, UINT32 length, const char *type)
 
 static void png_chunk_end(PngOut *o) { png_be32(o, o->crc ^ 0xFFFFFFFFu); }
 
-/* Black RGB 8-bit PNG; the image data is zlib with "stored" deflate blocks (no compression). */
-static BOOL write_black_png(const wchar_t *path, UINT32 width, UINT32 height)
-{
-    static const BYTE signature[8] = { 137, 80, 78, 71, 13, 10, 26, 10 };
-    static const BYTE zlibHeader[2] = { 0x78, 0x01 };
+/* Black 8-bit RGB PNG; the image data is zlib holding "stored" (uncompressed) deflate blocks. */
+static BOOL write_black_png(const wchar_t *path, UINT32 width, UINT32 height) {
+    static const BYTE signature[8] = { 137, 80, 78, 71, 13, 10, 26, 10 }, zlibHeader[2] = { 0x78, 0x01 };
     PngOut o;
-    BYTE ihdr[13] = { 0 }, *zeros;
+    BYTE *zeros;
     UINT64 raw = (1 + 3ULL * width) * height; /* filter byte 0 + black pixels: all zero bytes */
-    UINT64 blocks = (raw + 65534) / 65535, left;
-    UINT64 zlen = 2 + 5 * blocks + raw + 4;
+    UINT64 left, zlen = 2 + 5 * ((raw + 65534) / 65535) + raw + 4;
     UINT32 adlerA = 1, adlerB = 0;
-
-    if (zlen > 0x7FFFFFFFULL || !(zeros = (BYTE *)calloc(1, 65535)))
-        return FALSE;
+    if (zlen > 0x7FFFFFFFULL || !(zeros = (BYTE *)calloc(1, 65535))) return FALSE;
     o.file = CreateFileW(path, GENERIC_WRITE, 0, NULL, CREATE_ALWAYS, FILE_ATTRIBUTE_NORMAL, NULL);
-    if (o.file == INVALID_HANDLE_VALUE) {
+    o.crc = 0;
+    o.ok = o.file != INVALID_HANDLE_VALUE;
+    if (!o.ok) {
         free(zeros);
         return FALSE;
     }
-    o.crc = 0;
-    o.ok = TRUE;
     png_bytes(&o, signature, sizeof(signature));
-
-    ihdr[0] = (BYTE)(width >> 24); ihdr[1] = (BYTE)(width >> 16); ihdr[2] = (BYTE)(width >> 8); ihdr[3] = (BYTE)width;
-    ihdr[4] = (BYTE)(height >> 24); ihdr[5] = (BYTE)(height >> 16); ihdr[6] = (BYTE)(height >> 8); ihdr[7] = (BYTE)height;
-    ihdr[8] = 8; /* bit depth */
-    ihdr[9] = 2; /* colour type RGB; compression, filter and interlace stay 0 */
     png_chunk_begin(&o, 13, "IHDR");
-    png_bytes(&o, ihdr, sizeof(ihdr));
+    png_be32(&o, width);
+    png_be32(&o, height);
+    png_bytes(&o, "\x08\x02\x00\x00\x00", 5); /* depth 8, RGB, deflate, filter 0, no interlace */
     png_chunk_end(&o);
-
     png_chunk_begin(&o, (UINT32)zlen, "IDAT");
     png_bytes(&o, zlibHeader, 2);
     for (left = raw; left > 0 && o.ok;) {
@@ -480,143 +393,105 @@ static BOOL write_black_png(const wchar_t *path, UINT32 width, UINT32 height)
     }
     png_be32(&o, (adlerB << 16) | adlerA);
     png_chunk_end(&o);
-
     png_chunk_begin(&o, 0, "IEND");
     png_chunk_end(&o);
-
     free(zeros);
     CloseHandle(o.file);
-    if (!o.ok)
-        DeleteFileW(path);
+    if (!o.ok) DeleteFileW(path);
     return o.ok;
 }
 
 /* ---- worker threads --------------------------------------------------------------------- */
 
-static DWORD WINAPI screenshot_main(LPVOID arg)
-{
+static DWORD WINAPI screenshot_main(LPVOID arg) {
     Player *p = (Player *)arg;
     wchar_t path[PATH_CCH];
-    int width, height;
+    UINT32 width, height;
     BOOL ok;
     Callbacks cb;
-
-    lock(p);
-    wcscpy(path, p->shotPath);
-    width = p->shotW;
-    height = p->shotH;
-    unlock(p);
-    ok = write_black_png(path, (UINT32)width, (UINT32)height);
+    lock(p); wcscpy(path, p->shotPath); width = (UINT32)p->shotW; height = (UINT32)p->shotH; unlock(p);
+    ok = write_black_png(path, width, height);
     cb = get_callbacks(p);
-    if (cb.screenshot)
-        cb.screenshot(ok, path, cb.user);
+    if (cb.screenshot) cb.screenshot(ok, path, cb.user);
     return 0;
 }
 
-static DWORD WINAPI recording_main(LPVOID arg)
-{
+static DWORD WINAPI recording_main(LPVOID arg) {
     Player *p = (Player *)arg;
     Callbacks cb = get_callbacks(p);
     wchar_t out[PATH_CCH], *src;
     BOOL ok = FALSE, canceled;
-
-    if (cb.recordingStatus)
-        cb.recordingStatus(V360STATUS_ENCODING, NULL, cb.user);
-    if (!run_progress(p, &p->recCancel, cb.recordingProgress, cb.user))
-        return 0;
-
+    if (cb.recordingStatus) cb.recordingStatus(V360STATUS_ENCODING, NULL, cb.user);
+    if (!run_progress(p, &p->recCancel, cb.recordingProgress, cb.user)) return 0;
     lock(p);
     src = p->recSrc;
     p->recSrc = NULL;
     wcscpy(out, p->recPath);
     unlock(p);
-    if (src)
-        ok = CopyFileExW(src, out, NULL, NULL, &p->recCancel, 0);
+    if (src) ok = CopyFileExW(src, out, NULL, NULL, &p->recCancel, 0);
     free(src);
-    if (!ok && !flag_set(p, &p->recCancel)) { /* source unreadable: an empty file */
+    if (!ok && !flag_set(p, &p->recCancel)) { /* no readable source: an empty file */
         HANDLE f = CreateFileW(out, GENERIC_WRITE, 0, NULL, CREATE_ALWAYS, FILE_ATTRIBUTE_NORMAL, NULL);
         ok = f != INVALID_HANDLE_VALUE;
-        if (ok)
-            CloseHandle(f);
+        if (ok) CloseHandle(f);
     }
-
     lock(p);
     canceled = p->recCancel;
-    if (!canceled)
-        p->recCapturing = FALSE;
+    if (!canceled) p->recCapturing = FALSE;
     cb = p->cb;
     unlock(p);
-    if (canceled) {
-        DeleteFileW(out);
-        return 0;
-    }
-    if (cb.recordingStatus)
-        cb.recordingStatus(ok ? V360STATUS_DONE : V360STATUS_ERROR, out, cb.user);
+    if (canceled) DeleteFileW(out);
+    else if (cb.recordingStatus) cb.recordingStatus(ok ? V360STATUS_DONE : V360STATUS_ERROR, out, cb.user);
     return 0;
 }
 
-static DWORD WINAPI export_main(LPVOID arg)
-{
+static DWORD WINAPI export_main(LPVOID arg) {
     Player *p = (Player *)arg;
     wchar_t *src, *out;
     CbPathStatus status;
     CbFloat progress;
     BOOL ok, canceled;
-
     lock(p);
     src = p->expSrc;
     out = p->expOut;
     progress = p->expProgress;
     unlock(p);
-    if (!run_progress(p, &p->expCancel, progress, NULL))
-        return 0;
-
+    if (!run_progress(p, &p->expCancel, progress, NULL)) return 0;
     ok = CopyFileExW(src, out, NULL, NULL, &p->expCancel, 0);
     lock(p);
     canceled = p->expCancel;
     status = p->expStatus;
     unlock(p);
     if (canceled) {
-        if (ok)
-            DeleteFileW(out);
-        return 0;
-    }
-    if (status)
+        if (ok) DeleteFileW(out); /* an aborted CopyFileEx removes its partial copy itself */
+    } else if (status) {
         status(ok ? V360STATUS_DONE : V360STATUS_ERROR, out, NULL);
+    }
     return 0;
 }
 
 /* ---- service ---------------------------------------------------------------------------- */
 
 DAPI int WINAPI DActionPlayerServiceStartup(void) { return 0; }
-
 DAPI void WINAPI DActionPlayerServiceShutdown(void) {}
-
 DAPI int WINAPI DActionPlayerGetState(void) { return 0; }
 
-DAPI UINT32 WINAPI DActionPlayerCheckEncodingCapability(void *player)
-{
-    (void)player;
-    return 3; /* bit 0: full HD, bit 1: 4K */
-}
+/* bit 0: full HD, bit 1: 4K */
+DAPI UINT32 WINAPI DActionPlayerCheckEncodingCapability(void *player) { (void)player; return 3; }
 
 /* ---- player lifetime and window --------------------------------------------------------- */
 
-DAPI void *WINAPI DActionPlayerCreate(void)
-{
+DAPI void *WINAPI DActionPlayerCreate(void) {
     Player *p = (Player *)calloc(1, sizeof(Player));
-    if (!p)
-        return NULL;
+    if (!p) return NULL;
     InitializeCriticalSection(&p->cs);
-    p->rate = 1.0f;
+    p->rate = p->screenRate = 1.0f;
     p->status = ST_READY;
-    p->screenRate = 1.0f;
     p->lastTick = GetTickCount64();
     p->quit = CreateEventW(NULL, TRUE, FALSE, NULL);
     p->clock = p->quit ? CreateThread(NULL, 0, clock_main, p, 0, NULL) : NULL;
     if (!p->clock) {
-        if (p->quit)
-            CloseHandle(p->quit);
+        if (p->quit) CloseHandle(p->quit);
         DeleteCriticalSection(&p->cs);
         free(p);
         return NULL;
@@ -624,18 +499,15 @@ DAPI void *WINAPI DActionPlayerCreate(void)
     return p;
 }
 
-DAPI void WINAPI DActionPlayerDelete(void *player)
-{
+DAPI void WINAPI DActionPlayerDelete(void *player) {
     Player *p = (Player *)player;
     BOOL ended;
-    if (!p)
-        return;
+    if (!p) return;
     lock(p);
     memset(&p->cb, 0, sizeof(p->cb)); /* no callback after Delete */
     p->expStatus = NULL;
     p->expProgress = NULL;
-    p->recCancel = TRUE;
-    p->expCancel = TRUE;
+    p->recCancel = p->expCancel = TRUE;
     p->status = ST_CLOSED;
     unlock(p);
     SetEvent(p->quit);
@@ -644,9 +516,8 @@ DAPI void WINAPI DActionPlayerDelete(void *player)
     ended = join_thread(&p->recThread, JOIN_MS) && ended;
     ended = join_thread(&p->expThread, JOIN_MS) && ended;
     close_window(p);
-    if (!ended)
-        return; /* a thread is stuck in a callback: leak the player rather than free it under it */
-    free_playlist(p->count, p->paths, p->lens, p->fileTimes);
+    if (!ended) return; /* a thread is stuck in a callback: leak the player rather than free it */
+    free_segments(p->segs, p->count);
     free(p->recSrc);
     free(p->expSrc);
     free(p->expOut);
@@ -658,39 +529,22 @@ DAPI void WINAPI DActionPlayerDelete(void *player)
 DAPI void WINAPI DActionPlayerSetDelegate(void *player, CbNotifyStatus notifyStatus, CbProgress progress,
     CbFloat notifyRate, CbContinuePlaylist continuePlaylist, CbNotifyFileChange notifyFileChange,
     CbNotifyError notifyError, CbGetFileInfo getFileInfo, CbPathStatus recordingStatus,
-    CbFloat recordingEncoderProgress, CbScreenshotCompleted screenshotCompleted, void *userData)
-{
+    CbFloat recordingEncoderProgress, CbScreenshotCompleted screenshotCompleted, void *userData) {
     Player *p = (Player *)player;
-    if (!p)
-        return;
-    lock(p);
-    p->cb.status = notifyStatus;
-    p->cb.progress = progress;
-    p->cb.rate = notifyRate;
-    p->cb.continuePlaylist = continuePlaylist;
-    p->cb.fileChange = notifyFileChange;
-    p->cb.error = notifyError;
-    p->cb.getFileInfo = getFileInfo;
-    p->cb.recordingStatus = recordingStatus;
-    p->cb.recordingProgress = recordingEncoderProgress;
-    p->cb.screenshot = screenshotCompleted;
-    p->cb.user = userData;
-    unlock(p);
+    Callbacks cb = { notifyStatus, progress, notifyRate, continuePlaylist, notifyFileChange, notifyError,
+                     getFileInfo, recordingStatus, recordingEncoderProgress, screenshotCompleted, userData };
+    if (!p) return;
+    lock(p); p->cb = cb; unlock(p);
 }
 
-DAPI HWND WINAPI DActionPlayerInitialize(void *player, HWND parent, int x, int y, int width, int height)
-{
+DAPI HWND WINAPI DActionPlayerInitialize(void *player, HWND parent, int x, int y, int width, int height) {
     Player *p = (Player *)player;
     WNDCLASSEXW wc;
-    HWND hwnd;
-    if (!p || !parent || !IsWindow(parent))
-        return NULL;
-    lock(p);
-    hwnd = p->hwnd;
-    unlock(p);
-    if (hwnd && IsWindow(hwnd)) {
-        MoveWindow(hwnd, x, y, width, height, TRUE);
-        return hwnd;
+    HWND h;
+    if (!p || !parent || !IsWindow(parent)) return NULL;
+    if ((h = get_hwnd(p)) && IsWindow(h)) {
+        MoveWindow(h, x, y, width, height, TRUE);
+        return h;
     }
     memset(&wc, 0, sizeof(wc));
     wc.cbSize = sizeof(wc);
@@ -700,247 +554,148 @@ DAPI HWND WINAPI DActionPlayerInitialize(void *player, HWND parent, int x, int y
     wc.hCursor = LoadCursorW(NULL, (LPCWSTR)IDC_ARROW);
     wc.hbrBackground = (HBRUSH)GetStockObject(BLACK_BRUSH);
     wc.lpszClassName = kWindowClass;
-    if (!RegisterClassExW(&wc) && GetLastError() != ERROR_CLASS_ALREADY_EXISTS)
-        return NULL;
-    hwnd = CreateWindowExW(0, kWindowClass, L"DActionPlayer", WS_CHILD | WS_VISIBLE | WS_CLIPSIBLINGS,
+    if (!RegisterClassExW(&wc) && GetLastError() != ERROR_CLASS_ALREADY_EXISTS) return NULL;
+    h = CreateWindowExW(0, kWindowClass, L"DActionPlayer", WS_CHILD | WS_VISIBLE | WS_CLIPSIBLINGS,
         x, y, width, height, parent, NULL, g_instance, NULL);
-    lock(p);
-    p->hwnd = hwnd;
-    unlock(p);
-    return hwnd;
+    lock(p); p->hwnd = h; unlock(p);
+    return h;
 }
 
-DAPI void *WINAPI DActionPlayerShutdown(void *player)
-{
+DAPI void *WINAPI DActionPlayerShutdown(void *player) {
     Player *p = (Player *)player;
-    if (!p)
-        return NULL;
-    lock(p);
-    p->status = ST_CLOSED;
-    unlock(p);
+    if (!p) return NULL;
+    lock(p); p->status = ST_CLOSED; unlock(p);
     close_window(p);
     return p;
 }
 
-DAPI void WINAPI DActionPlayerResizeWindow(void *player, int width, int height)
-{
-    Player *p = (Player *)player;
-    HWND hwnd;
-    if (!p)
-        return;
-    lock(p);
-    hwnd = p->hwnd;
-    unlock(p);
-    if (hwnd)
-        SetWindowPos(hwnd, NULL, 0, 0, width, height, SWP_NOMOVE | SWP_NOZORDER | SWP_NOACTIVATE);
+DAPI void WINAPI DActionPlayerResizeWindow(void *player, int width, int height) {
+    HWND h = player ? get_hwnd((Player *)player) : NULL;
+    if (h) SetWindowPos(h, NULL, 0, 0, width, height, SWP_NOMOVE | SWP_NOZORDER | SWP_NOACTIVATE);
 }
 
-DAPI void WINAPI DActionPlayerRepaint(void *player)
-{
-    if (player)
-        repaint((Player *)player);
+DAPI void WINAPI DActionPlayerRepaint(void *player) {
+    if (player) repaint((Player *)player);
 }
 
-DAPI void WINAPI DActionPlayerSetVisibility(void *player, BOOL visible)
-{
-    Player *p = (Player *)player;
-    HWND hwnd;
-    if (!p)
-        return;
-    lock(p);
-    hwnd = p->hwnd;
-    unlock(p);
-    if (hwnd)
-        ShowWindow(hwnd, visible ? SW_SHOWNA : SW_HIDE);
+DAPI void WINAPI DActionPlayerSetVisibility(void *player, BOOL visible) {
+    HWND h = player ? get_hwnd((Player *)player) : NULL;
+    if (h) ShowWindow(h, visible ? SW_SHOWNA : SW_HIDE);
 }
 
 /* ---- playlist --------------------------------------------------------------------------- */
 
 DAPI int WINAPI DActionPlayerSetPlaylist(void *player, const wchar_t *const *fileURLs, int fileURLCount,
-    BOOL playWhenOpened, float screenRate)
-{
+    BOOL playWhenOpened, float screenRate) {
     Player *p = (Player *)player;
-    wchar_t **paths, **oldPaths;
-    INT64 *lens, *oldLens;
-    UINT64 *times, *oldTimes;
-    int i, oldCount;
+    Segment *segs;
     Callbacks cb;
-
-    if (!p || !fileURLs || fileURLCount <= 0)
-        return 1;
+    int i;
+    if (!p || !fileURLs || fileURLCount <= 0) return 1;
     for (i = 0; i < fileURLCount; i++)
-        if (!fileURLs[i])
-            return 1;
-    paths = (wchar_t **)calloc((size_t)fileURLCount, sizeof(wchar_t *));
-    lens = (INT64 *)calloc((size_t)fileURLCount, sizeof(INT64));
-    times = (UINT64 *)calloc((size_t)fileURLCount, sizeof(UINT64));
-    for (i = 0; paths && i < fileURLCount; i++) {
-        if (!(paths[i] = _wcsdup(fileURLs[i])))
-            break;
-        if (lens)
-            lens[i] = DEFAULT_SEGMENT_HNS;
+        if (!fileURLs[i]) return 1;
+    if (!(segs = (Segment *)calloc((size_t)fileURLCount, sizeof(Segment)))) return 2;
+    for (i = 0; i < fileURLCount; i++) {
+        segs[i].length = DEFAULT_SEGMENT_HNS;
+        if (!(segs[i].path = _wcsdup(fileURLs[i]))) {
+            free_segments(segs, fileURLCount);
+            return 2;
+        }
     }
-    if (!paths || !lens || !times || i < fileURLCount) {
-        free_playlist(fileURLCount, paths, lens, times);
-        return 2;
-    }
-
-    lock(p);
-    oldCount = p->count;
-    oldPaths = p->paths;
-    oldLens = p->lens;
-    oldTimes = p->fileTimes;
-    p->count = fileURLCount;
-    p->paths = paths;
-    p->lens = lens;
-    p->fileTimes = times;
-    p->pos = 0;
-    p->status = ST_OPEN_PENDING;
-    p->screenRate = screenRate;
-    cb = p->cb;
-    unlock(p);
-    free_playlist(oldCount, oldPaths, oldLens, oldTimes);
-
+    replace_playlist(p, segs, fileURLCount, ST_OPEN_PENDING);
+    lock(p); p->screenRate = screenRate; cb = p->cb; unlock(p);
     /* The managed callback answers synchronously through DActionPlayerSetFileInfo. */
     for (i = 0; i < fileURLCount && cb.getFileInfo; i++) {
         wchar_t *path = NULL;
         lock(p);
-        if (i < p->count)
-            path = _wcsdup(p->paths[i]);
+        if (i < p->count) path = _wcsdup(p->segs[i].path);
         unlock(p);
-        if (path)
-            cb.getFileInfo(path, (UINT32)i, cb.user);
+        if (path) cb.getFileInfo(path, (UINT32)i, cb.user);
         free(path);
     }
-
-    move_to(p, 0, ST_OPENED, TRUE);
+    move_to(p, 0, ST_OPENED, TRUE); /* NotifyFileChange(first, 0), Opened, Progress(0) */
     set_rate(p, 1.0f);
     set_status(p, playWhenOpened ? ST_STARTED : ST_PAUSED);
     return 0;
 }
 
 DAPI void WINAPI DActionPlayerSetFileInfo(void *player, LPCWSTR filePath, UINT32 fileIndex, UINT64 fileTime,
-    const float *speedArray, UINT32 speedInfoCount)
-{
+    const float *speedArray, UINT32 speedInfoCount) {
     Player *p = (Player *)player;
     (void)filePath;
     (void)speedArray;
-    if (!p)
-        return;
+    if (!p) return;
     lock(p);
     if (fileIndex < (UINT32)p->count) {
-        p->lens[fileIndex] = speedInfoCount ? (INT64)speedInfoCount * HNS_PER_SEC : DEFAULT_SEGMENT_HNS;
-        p->fileTimes[fileIndex] = fileTime;
+        p->segs[fileIndex].length = speedInfoCount ? (INT64)speedInfoCount * HNS_PER_SEC : DEFAULT_SEGMENT_HNS;
+        p->segs[fileIndex].fileTime = fileTime;
     }
     unlock(p);
 }
 
-DAPI BOOL WINAPI DActionPlayerClearPlaylist(void *player)
-{
-    Player *p = (Player *)player;
-    wchar_t **paths;
-    INT64 *lens;
-    UINT64 *times;
-    int count;
-    if (!p)
-        return FALSE;
-    lock(p);
-    count = p->count;
-    paths = p->paths;
-    lens = p->lens;
-    times = p->fileTimes;
-    p->count = 0;
-    p->paths = NULL;
-    p->lens = NULL;
-    p->fileTimes = NULL;
-    p->pos = 0;
-    p->status = ST_READY;
-    unlock(p);
-    free_playlist(count, paths, lens, times);
-    repaint(p);
+DAPI BOOL WINAPI DActionPlayerClearPlaylist(void *player) {
+    if (!player) return FALSE;
+    replace_playlist((Player *)player, NULL, 0, ST_READY);
+    repaint((Player *)player);
     return TRUE;
 }
 
-DAPI int WINAPI DActionPlayerContinuePlaylist(void *player, UINT64 param)
-{
-    Player *p = (Player *)player;
-    if (!p)
-        return 1;
+DAPI int WINAPI DActionPlayerContinuePlaylist(void *player, UINT64 param) {
+    if (!player) return 1;
     if (param == RESUME_END_OF_PLAYLIST || param == RESUME_END_OF_PLAYLIST_REVERSE)
-        move_to(p, 0, ST_PAUSED, FALSE);
+        move_to((Player *)player, 0, ST_PAUSED, FALSE);
     return 0;
 }
 
 /* ---- playback control ------------------------------------------------------------------- */
 
-DAPI BOOL WINAPI DActionPlayerPlay(void *player)
-{
+DAPI BOOL WINAPI DActionPlayerPlay(void *player) {
     Player *p = (Player *)player;
-    BOOL atEnd;
-    if (!p)
-        return FALSE;
-    lock(p);
-    if (p->count == 0) {
-        unlock(p);
-        return FALSE;
-    }
-    atEnd = p->rate > 0 && p->pos >= total_length(p);
-    unlock(p);
-    if (atEnd)
-        move_to(p, 0, -1, FALSE);
-    set_status(p, ST_STARTED);
-    return TRUE;
-}
-
-DAPI BOOL WINAPI DActionPlayerPause(void *player)
-{
-    Player *p = (Player *)player;
-    BOOL has;
-    if (!p)
-        return FALSE;
+    BOOL has, atEnd;
+    if (!p) return FALSE;
     lock(p);
     has = p->count > 0;
+    atEnd = has && p->rate > 0 && p->pos >= total_length(p);
     unlock(p);
-    if (has)
-        set_status(p, ST_PAUSED);
+    if (has) move_to(p, atEnd ? 0 : KEEP_POS, ST_STARTED, FALSE); /* at the end, play from the start */
+    return has;
+}
+
+DAPI BOOL WINAPI DActionPlayerPause(void *player) {
+    Player *p = (Player *)player;
+    BOOL has;
+    if (!p) return FALSE;
+    lock(p); has = p->count > 0; unlock(p);
+    if (has) set_status(p, ST_PAUSED);
     return has;
 }
 
 /* Back to position 0, paused, at 1x (the managed reset() sets Paused and 1x itself as well). */
-DAPI void WINAPI DActionPlayerStop(void *player)
-{
-    Player *p = (Player *)player;
-    if (!p)
-        return;
-    set_rate(p, 1.0f);
-    move_to(p, 0, ST_PAUSED, FALSE);
+DAPI void WINAPI DActionPlayerStop(void *player) {
+    if (!player) return;
+    set_rate((Player *)player, 1.0f);
+    move_to((Player *)player, 0, ST_PAUSED, FALSE);
 }
 
-DAPI BOOL WINAPI DActionPlayerSetPosition(void *player, INT64 hnsTime)
-{
-    if (!player)
-        return FALSE;
+DAPI BOOL WINAPI DActionPlayerSetPosition(void *player, INT64 hnsTime) {
+    if (!player) return FALSE;
     move_to((Player *)player, hnsTime, -1, FALSE);
     return TRUE;
 }
 
-DAPI BOOL WINAPI DActionPlayerEnableScrub(void *player, BOOL scrub, BOOL setNextPosition, INT64 hnsNextPosition)
-{
+DAPI BOOL WINAPI DActionPlayerEnableScrub(void *player, BOOL scrub, BOOL setNextPosition, INT64 hnsNextPosition) {
     Player *p = (Player *)player;
-    if (!p)
-        return FALSE;
+    if (!p) return FALSE;
     lock(p);
-    p->scrub = scrub;
+    p->scrub = scrub; /* the clock holds still while scrubbing */
     p->lastTick = GetTickCount64();
     unlock(p);
-    if (setNextPosition)
-        move_to(p, hnsNextPosition, -1, FALSE);
+    if (setNextPosition) move_to(p, hnsNextPosition, -1, FALSE);
     return TRUE;
 }
 
 DAPI BOOL WINAPI DActionPlayerGetPosition(void *player, INT64 *hnsPositionInPlaylist, UINT32 *segmentIndex,
-    INT64 *hnsPositionInSegment)
-{
+    INT64 *hnsPositionInSegment) {
     Player *p = (Player *)player;
     INT64 pos = 0, offset = 0;
     int segment = 0;
@@ -949,179 +704,127 @@ DAPI BOOL WINAPI DActionPlayerGetPosition(void *player, INT64 *hnsPositionInPlay
         lock(p);
         has = p->count > 0;
         pos = p->pos;
-        if (has)
-            segment = segment_of(p, pos, &offset);
+        if (has) segment = segment_of(p, pos, &offset);
         unlock(p);
     }
-    if (hnsPositionInPlaylist)
-        *hnsPositionInPlaylist = pos;
-    if (segmentIndex)
-        *segmentIndex = (UINT32)segment;
-    if (hnsPositionInSegment)
-        *hnsPositionInSegment = pos - offset;
+    if (hnsPositionInPlaylist) *hnsPositionInPlaylist = pos;
+    if (segmentIndex) *segmentIndex = (UINT32)segment;
+    if (hnsPositionInSegment) *hnsPositionInSegment = pos - offset;
     return has;
 }
 
-DAPI BOOL WINAPI DActionPlayerIsSpeedSupported(void *player, float speed)
-{
+DAPI BOOL WINAPI DActionPlayerIsSpeedSupported(void *player, float speed) {
     int i;
     (void)player;
     for (i = 0; i < RATE_COUNT; i++)
-        if (speed > kRates[i] - 0.001f && speed < kRates[i] + 0.001f)
-            return TRUE;
+        if (speed > kRates[i] - 0.001f && speed < kRates[i] + 0.001f) return TRUE;
     return FALSE;
 }
 
-DAPI void WINAPI DActionPlayerChangeSpeed(void *player, float speed)
-{
-    if (player && DActionPlayerIsSpeedSupported(player, speed))
-        set_rate((Player *)player, kRates[rate_index(speed)]);
+DAPI void WINAPI DActionPlayerChangeSpeed(void *player, float speed) {
+    if (player && DActionPlayerIsSpeedSupported(player, speed)) set_rate((Player *)player, kRates[rate_index(speed)]);
 }
 
-static void step_rate(Player *p, int step)
-{
+static void step_rate(Player *p, int step) {
     int i;
-    lock(p);
-    i = rate_index(p->rate) + step;
-    unlock(p);
-    if (i < 0)
-        i = 0;
-    if (i >= RATE_COUNT)
-        i = RATE_COUNT - 1;
-    set_rate(p, kRates[i]);
+    lock(p); i = rate_index(p->rate) + step; unlock(p);
+    set_rate(p, kRates[i < 0 ? 0 : i >= RATE_COUNT ? RATE_COUNT - 1 : i]);
 }
 
-DAPI void WINAPI DActionPlayerFastForward(void *player)
-{
-    if (player)
-        step_rate((Player *)player, 1);
+DAPI void WINAPI DActionPlayerFastForward(void *player) {
+    if (player) step_rate((Player *)player, 1);
 }
 
-DAPI void WINAPI DActionPlayerRewind(void *player)
-{
-    if (player)
-        step_rate((Player *)player, -1);
+DAPI void WINAPI DActionPlayerRewind(void *player) {
+    if (player) step_rate((Player *)player, -1);
 }
 
 /* ---- view settings (kept, nothing rendered) --------------------------------------------- */
 
 static int table_index(int tableType) { return (tableType >= 0 && tableType < TABLE_TYPES) ? tableType : 0; }
 
-DAPI void WINAPI DActionPlayerSetTableMode(void *player, int tableType)
-{
-    Player *p = (Player *)player;
-    if (!p)
-        return;
-    lock(p);
-    p->tableMode = tableType;
-    unlock(p);
-    repaint(p);
-}
-
-DAPI void WINAPI DActionPlayerZoom(void *player, int tableType, BOOL zoomIn)
-{
+/* Zoom steps are kept per table type, so each view mode has its own limits. */
+DAPI void WINAPI DActionPlayerZoom(void *player, int tableType, BOOL zoomIn) {
     Player *p = (Player *)player;
     int *step;
-    if (!p)
-        return;
+    if (!p) return;
     lock(p);
     step = &p->zoom[table_index(tableType)];
-    if (zoomIn && *step < ZOOM_MAX)
-        ++*step;
-    else if (!zoomIn && *step > 0)
-        --*step;
+    if (zoomIn && *step < ZOOM_MAX) ++*step;
+    else if (!zoomIn && *step > 0) --*step;
     unlock(p);
     repaint(p);
 }
 
-DAPI void WINAPI DActionPlayerGetZoomStatus(void *player, BOOL *canZoomIn, BOOL *canZoomOut)
-{
+DAPI void WINAPI DActionPlayerGetZoomStatus(void *player, BOOL *canZoomIn, BOOL *canZoomOut) {
     Player *p = (Player *)player;
     int step = 0;
     if (p) {
-        lock(p);
-        step = p->zoom[table_index(p->tableMode)];
-        unlock(p);
+        lock(p); step = p->zoom[table_index(p->tableMode)]; unlock(p);
     }
-    if (canZoomIn)
-        *canZoomIn = p && step < ZOOM_MAX;
-    if (canZoomOut)
-        *canZoomOut = p && step > 0;
+    if (canZoomIn) *canZoomIn = p && step < ZOOM_MAX;
+    if (canZoomOut) *canZoomOut = p && step > 0;
 }
 
-/* Stores one setting under the lock and repaints. */
-#define KEEP(player, assignments)                   \
-    do {                                            \
-        Player *kp = (Player *)(player);            \
-        if (!kp)                                    \
-            return;                                 \
-        lock(kp);                                   \
-        assignments;                                \
-        unlock(kp);                                 \
-        repaint(kp);                                \
+/* Stores settings under the lock and repaints. */
+#define KEEP(player, assignments)        \
+    do {                                 \
+        Player *kp = (Player *)(player); \
+        if (!kp) return;                 \
+        lock(kp);                        \
+        assignments;                     \
+        unlock(kp);                      \
+        repaint(kp);                     \
     } while (0)
 
+DAPI void WINAPI DActionPlayerSetTableMode(void *player, int tableType) { KEEP(player, kp->tableMode = tableType); }
 DAPI void WINAPI DActionPlayerSetRotateAngle(void *player, float angle) { KEEP(player, kp->angle = angle); }
-
 DAPI void WINAPI DActionPlayerGamma(void *player, INT32 gamma) { KEEP(player, kp->gamma = gamma); }
-
 DAPI void WINAPI DActionPlayerSetMute(void *player, BOOL mute) { KEEP(player, kp->mute = mute); }
 
 DAPI void WINAPI DActionPlayerUpdateRenderSettings(void *player, BOOL drawSpeed, BOOL drawTime, BOOL privacyFilter,
-    BOOL creditPlayer, int selectMovie)
-{
+    BOOL creditPlayer, int selectMovie) {
     KEEP(player, (kp->drawSpeed = drawSpeed, kp->drawTime = drawTime, kp->privacyFilter = privacyFilter,
                   kp->creditPlayer = creditPlayer, kp->selectMovie = selectMovie));
 }
 
 DAPI void WINAPI DActionPlayerUpdateDisplayDateFormat(void *player, int type) { KEEP(player, kp->dateFormat = type); }
-
 DAPI void WINAPI DActionPlayerUpdateDisplaySpeedFormat(void *player, int type) { KEEP(player, kp->speedFormat = type); }
-
 DAPI void WINAPI DActionPlayerPrivacyFilterClear(void *player) { KEEP(player, kp->privacyCleared = TRUE); }
 
-DAPI void WINAPI DActionPlayerUpdatePrivacyFilterBlockScale(void *player, float blockScale)
-{
+DAPI void WINAPI DActionPlayerUpdatePrivacyFilterBlockScale(void *player, float blockScale) {
     KEEP(player, (kp->blockScale = blockScale, kp->privacyCleared = FALSE));
 }
 
 DAPI void WINAPI DActionPlayerUpdateVirtualViewArea(void *player, float width, float height, float areaX, float areaY,
-    float areaWidth, float areaHeight)
-{
+    float areaWidth, float areaHeight) {
     KEEP(player, (kp->viewArea[0] = width, kp->viewArea[1] = height, kp->viewArea[2] = areaX,
                   kp->viewArea[3] = areaY, kp->viewArea[4] = areaWidth, kp->viewArea[5] = areaHeight));
 }
 
-DAPI void WINAPI DActionPlayerDragStart(void *player, INT32 startX, INT32 startY)
-{
+DAPI void WINAPI DActionPlayerDragStart(void *player, INT32 startX, INT32 startY) {
     KEEP(player, (kp->dragX = startX, kp->dragY = startY));
 }
 
-DAPI void WINAPI DActionPlayerDragMove(void *player, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY)
-{
-    (void)moveX;
-    (void)moveY;
+DAPI void WINAPI DActionPlayerDragMove(void *player, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY) {
+    (void)moveX; (void)moveY;
     KEEP(player, (kp->dragX = newPositionX, kp->dragY = newPositionY));
 }
 
-DAPI void WINAPI DActionPlayerDragStop(void *player, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY)
-{
-    (void)moveX;
-    (void)moveY;
+DAPI void WINAPI DActionPlayerDragStop(void *player, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY) {
+    (void)moveX; (void)moveY;
     KEEP(player, (kp->dragX = newPositionX, kp->dragY = newPositionY));
 }
 
 /* ---- screenshot ------------------------------------------------------------------------- */
 
 DAPI BOOL WINAPI DActionPlayerTakeScreenshot(void *player, INT64 hnsStartTime, UINT32 segmentIndex, BOOL drawTime,
-    BOOL drawSpeed, BOOL drawLogo, UINT64 fileTime, float speed, int width, int height, int selectMovie)
-{
+    BOOL drawSpeed, BOOL drawLogo, UINT64 fileTime, float speed, int width, int height, int selectMovie) {
     Player *p = (Player *)player;
     wchar_t path[PATH_CCH];
     (void)hnsStartTime; (void)segmentIndex; (void)drawTime; (void)drawSpeed; (void)drawLogo;
     (void)fileTime; (void)speed; (void)selectMovie;
-    if (!p || thread_busy(p->shotThread) || !temp_name(path, L"DActionScreenshot_", p, L".png"))
-        return FALSE;
+    if (!p || thread_busy(p->shotThread) || !temp_name(path, L"DActionScreenshot_", p, L".png")) return FALSE;
     join_thread(&p->shotThread, 0);
     if (width <= 0 || height <= 0) {
         width = 1280;
@@ -1141,60 +844,49 @@ DAPI void WINAPI DActionPlayerCallbackScreenshotCompletion(void *player) { (void
 /* ---- screen recording ------------------------------------------------------------------- */
 
 DAPI int WINAPI DActionPlayerScreenRecordingStartCapture(void *player, INT64 hnsStartTime, BOOL drawTime,
-    BOOL drawSpeed, UINT32 outputFrameWidth, UINT32 outputFrameHeight)
-{
+    BOOL drawSpeed, UINT32 outputFrameWidth, UINT32 outputFrameHeight) {
     Player *p = (Player *)player;
-    if (!p || thread_busy(p->recThread))
-        return 1;
+    (void)drawTime; (void)drawSpeed;
+    if (!p || thread_busy(p->recThread)) return 1;
     join_thread(&p->recThread, 0);
     lock(p);
     p->recCapturing = TRUE;
     p->recCancel = FALSE;
     p->recStart = hnsStartTime;
-    p->recDrawTime = drawTime;
-    p->recDrawSpeed = drawSpeed;
     p->recW = outputFrameWidth;
     p->recH = outputFrameHeight;
     unlock(p);
     return 0;
 }
 
-DAPI int WINAPI DActionPlayerScreenRecordingStartEncoding(void *player)
-{
+DAPI int WINAPI DActionPlayerScreenRecordingStartEncoding(void *player) {
     Player *p = (Player *)player;
     wchar_t path[PATH_CCH];
     BOOL capturing;
-    if (!p || thread_busy(p->recThread) || !temp_name(path, L"DActionRecording_", p, L".mp4"))
-        return 1;
+    if (!p || thread_busy(p->recThread) || !temp_name(path, L"DActionRecording_", p, L".mp4")) return 1;
     lock(p);
-    capturing = p->recCapturing;
-    if (capturing) {
+    if ((capturing = p->recCapturing)) {
         wcscpy(p->recPath, path);
         free(p->recSrc);
-        p->recSrc = p->count ? _wcsdup(p->paths[0]) : NULL;
+        p->recSrc = p->count ? _wcsdup(p->segs[0].path) : NULL;
         p->recCancel = FALSE;
     }
     unlock(p);
-    if (!capturing)
-        return 1;
+    if (!capturing) return 1;
     join_thread(&p->recThread, 0);
-    p->recThread = CreateThread(NULL, 0, recording_main, p, 0, NULL);
-    if (!p->recThread) {
-        lock(p);
-        p->recCapturing = FALSE;
-        unlock(p);
+    if (!(p->recThread = CreateThread(NULL, 0, recording_main, p, 0, NULL))) {
+        lock(p); p->recCapturing = FALSE; unlock(p);
         return 1;
     }
     return 0;
 }
 
-DAPI void WINAPI DActionPlayerScreenRecordingCancel(void *player)
-{
+/* The worker stops without a status report and deletes its partial output. */
+DAPI void WINAPI DActionPlayerScreenRecordingCancel(void *player) {
     Player *p = (Player *)player;
-    if (!p)
-        return;
+    if (!p) return;
     lock(p);
-    p->recCancel = TRUE; /* the worker stops quietly and deletes its partial output */
+    p->recCancel = TRUE;
     p->recCapturing = FALSE;
     unlock(p);
     join_thread(&p->recThread, JOIN_MS);
@@ -1206,8 +898,7 @@ DAPI void WINAPI DActionPlayerScreenRecordingContinue(void *player) { (void)play
 
 DAPI int WINAPI DActionPlayerStartEquirectangularExport(void *player, const wchar_t *const *filePaths,
     int filePathCount, LPCWSTR outFilePath, UINT32 frameWidth, UINT32 frameHeight, int gamma,
-    float rotateAngle, CbPathStatus statusCallback, CbFloat progressCallback)
-{
+    float rotateAngle, CbPathStatus statusCallback, CbFloat progressCallback) {
     Player *p = (Player *)player;
     wchar_t *src, *out;
     (void)frameWidth; (void)frameHeight; (void)gamma; (void)rotateAngle;
@@ -1234,20 +925,13 @@ DAPI int WINAPI DActionPlayerStartEquirectangularExport(void *player, const wcha
     return p->expThread ? 0 : 3;
 }
 
-DAPI int WINAPI DActionPlayerCancelEquirectangularExport(void *player)
-{
+/* The worker stops without a status report and deletes its partial output. */
+DAPI int WINAPI DActionPlayerCancelEquirectangularExport(void *player) {
     Player *p = (Player *)player;
-    if (!p)
-        return 0;
-    lock(p);
-    p->expCancel = TRUE; /* the worker stops without a status report and deletes its output */
-    unlock(p);
+    if (!p) return 0;
+    lock(p); p->expCancel = TRUE; unlock(p);
     join_thread(&p->expThread, JOIN_MS);
     return 0;
 }
 
-DAPI int WINAPI DActionPlayerContinueEquirectangularExport(void *player)
-{
-    (void)player;
-    return 0;
-}
+DAPI int WINAPI DActionPlayerContinueEquirectangularExport(void *player) { (void)player; return 0; }

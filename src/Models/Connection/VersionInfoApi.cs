@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization.Json;
+using System.Threading;
 using DAction360D.Properties;
 
 namespace DAction360D.Models.Connection
@@ -22,15 +23,16 @@ namespace DAction360D.Models.Connection
 
         /// <summary>
         /// GETs the URL and reads its JSON into a VersionInfo (Data). A failed request, a status
-        /// other than 2xx or an info that fails Validate is no success.
+        /// other than 2xx or an info that fails Validate is no success. Cancelling aborts the request.
         /// </summary>
-        public static WebApiResponse GetVersionInfo(string url)
+        public static WebApiResponse GetVersionInfo(string url, CancellationToken cancellationToken = default(CancellationToken))
         {
             var response = new WebApiResponse();
             try
             {
                 var request = WebRequest.CreateHttp(url);
                 request.Timeout = 10000;
+                using (cancellationToken.Register(request.Abort))
                 using (var httpResponse = (HttpWebResponse)request.GetResponse())
                 {
                     response.StatusCode = (int)httpResponse.StatusCode;

@@ -892,6 +892,11 @@ namespace DAction360D.Models.DataBase
         public long? PlaybackDurationMillis { get; set; }
 
         /// <summary>
+        /// 録画時間（一覧表示用）
+        /// </summary>
+        public TimeSpan? PlaybackDuration => PlaybackDurationMillis == null ? (TimeSpan?)null : TimeSpan.FromMilliseconds(PlaybackDurationMillis.Value);
+
+        /// <summary>
         /// サムネイルのバイナリ情報
         /// </summary>
         [Column(Name = "thumb", DbType = "Binary", CanBeNull = true)]
