@@ -533,6 +533,14 @@ namespace DAction360D.Player
                     break;
             }
 
+            // A frame larger than full HD needs the 4K encoder; without it the user is told and
+            // nothing is recorded.
+            if ((_VideoWidth > 1920 || _VideoHeight > 1080) && !_encoderCapability.canEncode4K)
+            {
+                callback?.Invoke(EncoderNotice.IncapableEncode4K);
+                return false;
+            }
+
             // Converts milliseconds to the native 100-ns units: 1 ms = 10,000 hns, so 1,500 ms
             // becomes 15,000,000.
             long hnsCaptureStartTime = _msCurrentPosition * 10000;

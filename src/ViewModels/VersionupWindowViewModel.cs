@@ -16,7 +16,7 @@ namespace DAction360D.ViewModels
 
         private readonly VersionInfo _VersionInfo = LatestVersionInfo;
 
-        public string CurrentVersion
+        public static string CurrentVersion
         {
             get
             {

@@ -68,10 +68,10 @@ typedef struct {
     CRITICAL_SECTION cs;
     Callbacks cb;
     HWND hwnd;
-    /* playlist and playback clock */
+    /* playlist and playback clock (pos: hns in the playlist) */
     Segment *segs;
     int count, status;
-    INT64 pos; /* hns in the playlist */
+    INT64 pos;
     float rate, screenRate;
     BOOL scrub;
     ULONGLONG lastTick;
@@ -81,21 +81,12 @@ typedef struct {
     float angle, blockScale, viewArea[6];
     BOOL mute, drawSpeed, drawTime, privacyFilter, creditPlayer, privacyCleared;
     /* screenshot */
-    HANDLE shotThread;
-    int shotW, shotH;
-    wchar_t shotPath[PATH_CCH];
+    HANDLE shotThread; int shotW, shotH; wchar_t shotPath[PATH_CCH];
     /* screen recording */
-    HANDLE recThread;
-    BOOL recCapturing, recCancel;
-    INT64 recStart;
-    UINT32 recW, recH;
+    HANDLE recThread; BOOL recCapturing, recCancel; INT64 recStart; UINT32 recW, recH;
     wchar_t *recSrc, recPath[PATH_CCH];
     /* equirectangular export (its callbacks are passed per export, not by SetDelegate) */
-    HANDLE expThread;
-    BOOL expCancel;
-    wchar_t *expSrc, *expOut;
-    CbPathStatus expStatus;
-    CbFloat expProgress;
+    HANDLE expThread; BOOL expCancel; wchar_t *expSrc, *expOut; CbPathStatus expStatus; CbFloat expProgress;
 } Player;
 
 static const float kRates[] = { -5.0f, -2.0f, -1.0f, -0.5f, -0.2f, 0.2f, 0.5f, 1.0f, 2.0f, 5.0f };
@@ -333,11 +324,7 @@ static void close_window(Player *p) {
 
 /* ---- blank PNG -------------------------------------------------------------------------- */
 
-typedef struct {
-    HANDLE file;
-    UINT32 crc;
-    BOOL ok;
-} PngOut;
+typedef struct { HANDLE file; UINT32 crc; BOOL ok; } PngOut;
 
 static void png_bytes(PngOut *o, const void *data, DWORD n) {
     const BYTE *b = (const BYTE *)data;
@@ -477,7 +464,7 @@ DAPI void WINAPI DActionPlayerServiceShutdown(void) {}
 DAPI int WINAPI DActionPlayerGetState(void) { return 0; }
 
 /* bit 0: full HD, bit 1: 4K */
-DAPI UINT32 WINAPI DActionPlayerCheckEncodingCapability(void *player) { (void)player; return 3; }
+DAPI UINT32 WINAPI DActionPlayerCheckEncodingCapability(Player *p) { (void)p; return 3; }
 
 /* ---- player lifetime and window --------------------------------------------------------- */
 
@@ -499,8 +486,7 @@ DAPI void *WINAPI DActionPlayerCreate(void) {
     return p;
 }
 
-DAPI void WINAPI DActionPlayerDelete(void *player) {
-    Player *p = (Player *)player;
+DAPI void WINAPI DActionPlayerDelete(Player *p) {
     BOOL ended;
     if (!p) return;
     lock(p);
@@ -526,26 +512,21 @@ DAPI void WINAPI DActionPlayerDelete(void *player) {
     free(p);
 }
 
-DAPI void WINAPI DActionPlayerSetDelegate(void *player, CbNotifyStatus notifyStatus, CbProgress progress,
+DAPI void WINAPI DActionPlayerSetDelegate(Player *p, CbNotifyStatus notifyStatus, CbProgress progress,
     CbFloat notifyRate, CbContinuePlaylist continuePlaylist, CbNotifyFileChange notifyFileChange,
     CbNotifyError notifyError, CbGetFileInfo getFileInfo, CbPathStatus recordingStatus,
     CbFloat recordingEncoderProgress, CbScreenshotCompleted screenshotCompleted, void *userData) {
-    Player *p = (Player *)player;
     Callbacks cb = { notifyStatus, progress, notifyRate, continuePlaylist, notifyFileChange, notifyError,
                      getFileInfo, recordingStatus, recordingEncoderProgress, screenshotCompleted, userData };
     if (!p) return;
     lock(p); p->cb = cb; unlock(p);
 }
 
-DAPI HWND WINAPI DActionPlayerInitialize(void *player, HWND parent, int x, int y, int width, int height) {
-    Player *p = (Player *)player;
+DAPI HWND WINAPI DActionPlayerInitialize(Player *p, HWND parent, int x, int y, int width, int height) {
     WNDCLASSEXW wc;
     HWND h;
     if (!p || !parent || !IsWindow(parent)) return NULL;
-    if ((h = get_hwnd(p)) && IsWindow(h)) {
-        MoveWindow(h, x, y, width, height, TRUE);
-        return h;
-    }
+    if ((h = get_hwnd(p)) && IsWindow(h)) { MoveWindow(h, x, y, width, height, TRUE); return h; } /* made before */
     memset(&wc, 0, sizeof(wc));
     wc.cbSize = sizeof(wc);
     wc.style = CS_HREDRAW | CS_VREDRAW;
@@ -561,33 +542,29 @@ DAPI HWND WINAPI DActionPlayerInitialize(void *player, HWND parent, int x, int y
     return h;
 }
 
-DAPI void *WINAPI DActionPlayerShutdown(void *player) {
-    Player *p = (Player *)player;
+DAPI void *WINAPI DActionPlayerShutdown(Player *p) {
     if (!p) return NULL;
     lock(p); p->status = ST_CLOSED; unlock(p);
     close_window(p);
     return p;
 }
 
-DAPI void WINAPI DActionPlayerResizeWindow(void *player, int width, int height) {
-    HWND h = player ? get_hwnd((Player *)player) : NULL;
+DAPI void WINAPI DActionPlayerResizeWindow(Player *p, int width, int height) {
+    HWND h = p ? get_hwnd(p) : NULL;
     if (h) SetWindowPos(h, NULL, 0, 0, width, height, SWP_NOMOVE | SWP_NOZORDER | SWP_NOACTIVATE);
 }
 
-DAPI void WINAPI DActionPlayerRepaint(void *player) {
-    if (player) repaint((Player *)player);
-}
+DAPI void WINAPI DActionPlayerRepaint(Player *p) { if (p) repaint(p); }
 
-DAPI void WINAPI DActionPlayerSetVisibility(void *player, BOOL visible) {
-    HWND h = player ? get_hwnd((Player *)player) : NULL;
+DAPI void WINAPI DActionPlayerSetVisibility(Player *p, BOOL visible) {
+    HWND h = p ? get_hwnd(p) : NULL;
     if (h) ShowWindow(h, visible ? SW_SHOWNA : SW_HIDE);
 }
 
 /* ---- playlist --------------------------------------------------------------------------- */
 
-DAPI int WINAPI DActionPlayerSetPlaylist(void *player, const wchar_t *const *fileURLs, int fileURLCount,
+DAPI int WINAPI DActionPlayerSetPlaylist(Player *p, const wchar_t *const *fileURLs, int fileURLCount,
     BOOL playWhenOpened, float screenRate) {
-    Player *p = (Player *)player;
     Segment *segs;
     Callbacks cb;
     int i;
@@ -619,9 +596,8 @@ DAPI int WINAPI DActionPlayerSetPlaylist(void *player, const wchar_t *const *fil
     return 0;
 }
 
-DAPI void WINAPI DActionPlayerSetFileInfo(void *player, LPCWSTR filePath, UINT32 fileIndex, UINT64 fileTime,
+DAPI void WINAPI DActionPlayerSetFileInfo(Player *p, LPCWSTR filePath, UINT32 fileIndex, UINT64 fileTime,
     const float *speedArray, UINT32 speedInfoCount) {
-    Player *p = (Player *)player;
     (void)filePath;
     (void)speedArray;
     if (!p) return;
@@ -633,24 +609,23 @@ DAPI void WINAPI DActionPlayerSetFileInfo(void *player, LPCWSTR filePath, UINT32
     unlock(p);
 }
 
-DAPI BOOL WINAPI DActionPlayerClearPlaylist(void *player) {
-    if (!player) return FALSE;
-    replace_playlist((Player *)player, NULL, 0, ST_READY);
-    repaint((Player *)player);
+DAPI BOOL WINAPI DActionPlayerClearPlaylist(Player *p) {
+    if (!p) return FALSE;
+    replace_playlist(p, NULL, 0, ST_READY);
+    repaint(p);
     return TRUE;
 }
 
-DAPI int WINAPI DActionPlayerContinuePlaylist(void *player, UINT64 param) {
-    if (!player) return 1;
+DAPI int WINAPI DActionPlayerContinuePlaylist(Player *p, UINT64 param) {
+    if (!p) return 1;
     if (param == RESUME_END_OF_PLAYLIST || param == RESUME_END_OF_PLAYLIST_REVERSE)
-        move_to((Player *)player, 0, ST_PAUSED, FALSE);
+        move_to(p, 0, ST_PAUSED, FALSE);
     return 0;
 }
 
 /* ---- playback control ------------------------------------------------------------------- */
 
-DAPI BOOL WINAPI DActionPlayerPlay(void *player) {
-    Player *p = (Player *)player;
+DAPI BOOL WINAPI DActionPlayerPlay(Player *p) {
     BOOL has, atEnd;
     if (!p) return FALSE;
     lock(p);
@@ -661,8 +636,7 @@ DAPI BOOL WINAPI DActionPlayerPlay(void *player) {
     return has;
 }
 
-DAPI BOOL WINAPI DActionPlayerPause(void *player) {
-    Player *p = (Player *)player;
+DAPI BOOL WINAPI DActionPlayerPause(Player *p) {
     BOOL has;
     if (!p) return FALSE;
     lock(p); has = p->count > 0; unlock(p);
@@ -671,20 +645,19 @@ DAPI BOOL WINAPI DActionPlayerPause(void *player) {
 }
 
 /* Back to position 0, paused, at 1x (the managed reset() sets Paused and 1x itself as well). */
-DAPI void WINAPI DActionPlayerStop(void *player) {
-    if (!player) return;
-    set_rate((Player *)player, 1.0f);
-    move_to((Player *)player, 0, ST_PAUSED, FALSE);
+DAPI void WINAPI DActionPlayerStop(Player *p) {
+    if (!p) return;
+    set_rate(p, 1.0f);
+    move_to(p, 0, ST_PAUSED, FALSE);
 }
 
-DAPI BOOL WINAPI DActionPlayerSetPosition(void *player, INT64 hnsTime) {
-    if (!player) return FALSE;
-    move_to((Player *)player, hnsTime, -1, FALSE);
+DAPI BOOL WINAPI DActionPlayerSetPosition(Player *p, INT64 hnsTime) {
+    if (!p) return FALSE;
+    move_to(p, hnsTime, -1, FALSE);
     return TRUE;
 }
 
-DAPI BOOL WINAPI DActionPlayerEnableScrub(void *player, BOOL scrub, BOOL setNextPosition, INT64 hnsNextPosition) {
-    Player *p = (Player *)player;
+DAPI BOOL WINAPI DActionPlayerEnableScrub(Player *p, BOOL scrub, BOOL setNextPosition, INT64 hnsNextPosition) {
     if (!p) return FALSE;
     lock(p);
     p->scrub = scrub; /* the clock holds still while scrubbing */
@@ -694,9 +667,8 @@ DAPI BOOL WINAPI DActionPlayerEnableScrub(void *player, BOOL scrub, BOOL setNext
     return TRUE;
 }
 
-DAPI BOOL WINAPI DActionPlayerGetPosition(void *player, INT64 *hnsPositionInPlaylist, UINT32 *segmentIndex,
+DAPI BOOL WINAPI DActionPlayerGetPosition(Player *p, INT64 *hnsPositionInPlaylist, UINT32 *segmentIndex,
     INT64 *hnsPositionInSegment) {
-    Player *p = (Player *)player;
     INT64 pos = 0, offset = 0;
     int segment = 0;
     BOOL has = FALSE;
@@ -713,16 +685,16 @@ DAPI BOOL WINAPI DActionPlayerGetPosition(void *player, INT64 *hnsPositionInPlay
     return has;
 }
 
-DAPI BOOL WINAPI DActionPlayerIsSpeedSupported(void *player, float speed) {
+DAPI BOOL WINAPI DActionPlayerIsSpeedSupported(Player *p, float speed) {
     int i;
-    (void)player;
+    (void)p;
     for (i = 0; i < RATE_COUNT; i++)
         if (speed > kRates[i] - 0.001f && speed < kRates[i] + 0.001f) return TRUE;
     return FALSE;
 }
 
-DAPI void WINAPI DActionPlayerChangeSpeed(void *player, float speed) {
-    if (player && DActionPlayerIsSpeedSupported(player, speed)) set_rate((Player *)player, kRates[rate_index(speed)]);
+DAPI void WINAPI DActionPlayerChangeSpeed(Player *p, float speed) {
+    if (p && DActionPlayerIsSpeedSupported(p, speed)) set_rate(p, kRates[rate_index(speed)]);
 }
 
 static void step_rate(Player *p, int step) {
@@ -731,21 +703,15 @@ static void step_rate(Player *p, int step) {
     set_rate(p, kRates[i < 0 ? 0 : i >= RATE_COUNT ? RATE_COUNT - 1 : i]);
 }
 
-DAPI void WINAPI DActionPlayerFastForward(void *player) {
-    if (player) step_rate((Player *)player, 1);
-}
-
-DAPI void WINAPI DActionPlayerRewind(void *player) {
-    if (player) step_rate((Player *)player, -1);
-}
+DAPI void WINAPI DActionPlayerFastForward(Player *p) { if (p) step_rate(p, 1); }
+DAPI void WINAPI DActionPlayerRewind(Player *p) { if (p) step_rate(p, -1); }
 
 /* ---- view settings (kept, nothing rendered) --------------------------------------------- */
 
 static int table_index(int tableType) { return (tableType >= 0 && tableType < TABLE_TYPES) ? tableType : 0; }
 
 /* Zoom steps are kept per table type, so each view mode has its own limits. */
-DAPI void WINAPI DActionPlayerZoom(void *player, int tableType, BOOL zoomIn) {
-    Player *p = (Player *)player;
+DAPI void WINAPI DActionPlayerZoom(Player *p, int tableType, BOOL zoomIn) {
     int *step;
     if (!p) return;
     lock(p);
@@ -756,80 +722,63 @@ DAPI void WINAPI DActionPlayerZoom(void *player, int tableType, BOOL zoomIn) {
     repaint(p);
 }
 
-DAPI void WINAPI DActionPlayerGetZoomStatus(void *player, BOOL *canZoomIn, BOOL *canZoomOut) {
-    Player *p = (Player *)player;
+DAPI void WINAPI DActionPlayerGetZoomStatus(Player *p, BOOL *canZoomIn, BOOL *canZoomOut) {
     int step = 0;
-    if (p) {
-        lock(p); step = p->zoom[table_index(p->tableMode)]; unlock(p);
-    }
+    if (p) { lock(p); step = p->zoom[table_index(p->tableMode)]; unlock(p); }
     if (canZoomIn) *canZoomIn = p && step < ZOOM_MAX;
     if (canZoomOut) *canZoomOut = p && step > 0;
 }
 
 /* Stores settings under the lock and repaints. */
-#define KEEP(player, assignments)        \
-    do {                                 \
-        Player *kp = (Player *)(player); \
-        if (!kp) return;                 \
-        lock(kp);                        \
-        assignments;                     \
-        unlock(kp);                      \
-        repaint(kp);                     \
-    } while (0)
+#define KEEP(assignments) do { if (!p) return; lock(p); assignments; unlock(p); repaint(p); } while (0)
 
-DAPI void WINAPI DActionPlayerSetTableMode(void *player, int tableType) { KEEP(player, kp->tableMode = tableType); }
-DAPI void WINAPI DActionPlayerSetRotateAngle(void *player, float angle) { KEEP(player, kp->angle = angle); }
-DAPI void WINAPI DActionPlayerGamma(void *player, INT32 gamma) { KEEP(player, kp->gamma = gamma); }
-DAPI void WINAPI DActionPlayerSetMute(void *player, BOOL mute) { KEEP(player, kp->mute = mute); }
+DAPI void WINAPI DActionPlayerSetTableMode(Player *p, int tableType) { KEEP(p->tableMode = tableType); }
+DAPI void WINAPI DActionPlayerSetRotateAngle(Player *p, float angle) { KEEP(p->angle = angle); }
+DAPI void WINAPI DActionPlayerGamma(Player *p, INT32 gamma) { KEEP(p->gamma = gamma); }
+DAPI void WINAPI DActionPlayerSetMute(Player *p, BOOL mute) { KEEP(p->mute = mute); }
 
-DAPI void WINAPI DActionPlayerUpdateRenderSettings(void *player, BOOL drawSpeed, BOOL drawTime, BOOL privacyFilter,
+DAPI void WINAPI DActionPlayerUpdateRenderSettings(Player *p, BOOL drawSpeed, BOOL drawTime, BOOL privacyFilter,
     BOOL creditPlayer, int selectMovie) {
-    KEEP(player, (kp->drawSpeed = drawSpeed, kp->drawTime = drawTime, kp->privacyFilter = privacyFilter,
-                  kp->creditPlayer = creditPlayer, kp->selectMovie = selectMovie));
+    KEEP((p->drawSpeed = drawSpeed, p->drawTime = drawTime, p->privacyFilter = privacyFilter,
+          p->creditPlayer = creditPlayer, p->selectMovie = selectMovie));
 }
 
-DAPI void WINAPI DActionPlayerUpdateDisplayDateFormat(void *player, int type) { KEEP(player, kp->dateFormat = type); }
-DAPI void WINAPI DActionPlayerUpdateDisplaySpeedFormat(void *player, int type) { KEEP(player, kp->speedFormat = type); }
-DAPI void WINAPI DActionPlayerPrivacyFilterClear(void *player) { KEEP(player, kp->privacyCleared = TRUE); }
+DAPI void WINAPI DActionPlayerUpdateDisplayDateFormat(Player *p, int type) { KEEP(p->dateFormat = type); }
+DAPI void WINAPI DActionPlayerUpdateDisplaySpeedFormat(Player *p, int type) { KEEP(p->speedFormat = type); }
+DAPI void WINAPI DActionPlayerPrivacyFilterClear(Player *p) { KEEP(p->privacyCleared = TRUE); }
 
-DAPI void WINAPI DActionPlayerUpdatePrivacyFilterBlockScale(void *player, float blockScale) {
-    KEEP(player, (kp->blockScale = blockScale, kp->privacyCleared = FALSE));
+DAPI void WINAPI DActionPlayerUpdatePrivacyFilterBlockScale(Player *p, float blockScale) {
+    KEEP((p->blockScale = blockScale, p->privacyCleared = FALSE));
 }
 
-DAPI void WINAPI DActionPlayerUpdateVirtualViewArea(void *player, float width, float height, float areaX, float areaY,
+DAPI void WINAPI DActionPlayerUpdateVirtualViewArea(Player *p, float width, float height, float areaX, float areaY,
     float areaWidth, float areaHeight) {
-    KEEP(player, (kp->viewArea[0] = width, kp->viewArea[1] = height, kp->viewArea[2] = areaX,
-                  kp->viewArea[3] = areaY, kp->viewArea[4] = areaWidth, kp->viewArea[5] = areaHeight));
+    KEEP((p->viewArea[0] = width, p->viewArea[1] = height, p->viewArea[2] = areaX,
+          p->viewArea[3] = areaY, p->viewArea[4] = areaWidth, p->viewArea[5] = areaHeight));
 }
 
-DAPI void WINAPI DActionPlayerDragStart(void *player, INT32 startX, INT32 startY) {
-    KEEP(player, (kp->dragX = startX, kp->dragY = startY));
-}
+DAPI void WINAPI DActionPlayerDragStart(Player *p, INT32 startX, INT32 startY) { KEEP((p->dragX = startX, p->dragY = startY)); }
 
-DAPI void WINAPI DActionPlayerDragMove(void *player, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY) {
+DAPI void WINAPI DActionPlayerDragMove(Player *p, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY) {
     (void)moveX; (void)moveY;
-    KEEP(player, (kp->dragX = newPositionX, kp->dragY = newPositionY));
+    KEEP((p->dragX = newPositionX, p->dragY = newPositionY));
 }
 
-DAPI void WINAPI DActionPlayerDragStop(void *player, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY) {
+DAPI void WINAPI DActionPlayerDragStop(Player *p, INT32 moveX, INT32 moveY, INT32 newPositionX, INT32 newPositionY) {
     (void)moveX; (void)moveY;
-    KEEP(player, (kp->dragX = newPositionX, kp->dragY = newPositionY));
+    KEEP((p->dragX = newPositionX, p->dragY = newPositionY));
 }
 
 /* ---- screenshot ------------------------------------------------------------------------- */
 
-DAPI BOOL WINAPI DActionPlayerTakeScreenshot(void *player, INT64 hnsStartTime, UINT32 segmentIndex, BOOL drawTime,
+DAPI BOOL WINAPI DActionPlayerTakeScreenshot(Player *p, INT64 hnsStartTime, UINT32 segmentIndex, BOOL drawTime,
     BOOL drawSpeed, BOOL drawLogo, UINT64 fileTime, float speed, int width, int height, int selectMovie) {
-    Player *p = (Player *)player;
     wchar_t path[PATH_CCH];
     (void)hnsStartTime; (void)segmentIndex; (void)drawTime; (void)drawSpeed; (void)drawLogo;
     (void)fileTime; (void)speed; (void)selectMovie;
     if (!p || thread_busy(p->shotThread) || !temp_name(path, L"DActionScreenshot_", p, L".png")) return FALSE;
     join_thread(&p->shotThread, 0);
-    if (width <= 0 || height <= 0) {
-        width = 1280;
-        height = 720;
-    }
+    if (width <= 0 || height <= 0) width = 1280, height = 720;
     lock(p);
     wcscpy(p->shotPath, path);
     p->shotW = width > 16384 ? 16384 : width;
@@ -839,13 +788,12 @@ DAPI BOOL WINAPI DActionPlayerTakeScreenshot(void *player, INT64 hnsStartTime, U
     return p->shotThread != NULL;
 }
 
-DAPI void WINAPI DActionPlayerCallbackScreenshotCompletion(void *player) { (void)player; }
+DAPI void WINAPI DActionPlayerCallbackScreenshotCompletion(Player *p) { (void)p; }
 
 /* ---- screen recording ------------------------------------------------------------------- */
 
-DAPI int WINAPI DActionPlayerScreenRecordingStartCapture(void *player, INT64 hnsStartTime, BOOL drawTime,
+DAPI int WINAPI DActionPlayerScreenRecordingStartCapture(Player *p, INT64 hnsStartTime, BOOL drawTime,
     BOOL drawSpeed, UINT32 outputFrameWidth, UINT32 outputFrameHeight) {
-    Player *p = (Player *)player;
     (void)drawTime; (void)drawSpeed;
     if (!p || thread_busy(p->recThread)) return 1;
     join_thread(&p->recThread, 0);
@@ -859,8 +807,7 @@ DAPI int WINAPI DActionPlayerScreenRecordingStartCapture(void *player, INT64 hns
     return 0;
 }
 
-DAPI int WINAPI DActionPlayerScreenRecordingStartEncoding(void *player) {
-    Player *p = (Player *)player;
+DAPI int WINAPI DActionPlayerScreenRecordingStartEncoding(Player *p) {
     wchar_t path[PATH_CCH];
     BOOL capturing;
     if (!p || thread_busy(p->recThread) || !temp_name(path, L"DActionRecording_", p, L".mp4")) return 1;
@@ -874,32 +821,24 @@ DAPI int WINAPI DActionPlayerScreenRecordingStartEncoding(void *player) {
     unlock(p);
     if (!capturing) return 1;
     join_thread(&p->recThread, 0);
-    if (!(p->recThread = CreateThread(NULL, 0, recording_main, p, 0, NULL))) {
-        lock(p); p->recCapturing = FALSE; unlock(p);
-        return 1;
-    }
-    return 0;
+    p->recThread = CreateThread(NULL, 0, recording_main, p, 0, NULL);
+    return p->recThread ? 0 : 1;
 }
 
 /* The worker stops without a status report and deletes its partial output. */
-DAPI void WINAPI DActionPlayerScreenRecordingCancel(void *player) {
-    Player *p = (Player *)player;
+DAPI void WINAPI DActionPlayerScreenRecordingCancel(Player *p) {
     if (!p) return;
-    lock(p);
-    p->recCancel = TRUE;
-    p->recCapturing = FALSE;
-    unlock(p);
+    lock(p); p->recCancel = TRUE; p->recCapturing = FALSE; unlock(p);
     join_thread(&p->recThread, JOIN_MS);
 }
 
-DAPI void WINAPI DActionPlayerScreenRecordingContinue(void *player) { (void)player; }
+DAPI void WINAPI DActionPlayerScreenRecordingContinue(Player *p) { (void)p; }
 
 /* ---- equirectangular export ------------------------------------------------------------- */
 
-DAPI int WINAPI DActionPlayerStartEquirectangularExport(void *player, const wchar_t *const *filePaths,
+DAPI int WINAPI DActionPlayerStartEquirectangularExport(Player *p, const wchar_t *const *filePaths,
     int filePathCount, LPCWSTR outFilePath, UINT32 frameWidth, UINT32 frameHeight, int gamma,
     float rotateAngle, CbPathStatus statusCallback, CbFloat progressCallback) {
-    Player *p = (Player *)player;
     wchar_t *src, *out;
     (void)frameWidth; (void)frameHeight; (void)gamma; (void)rotateAngle;
     if (!p || !filePaths || filePathCount <= 0 || !filePaths[0] || !outFilePath || thread_busy(p->expThread))
@@ -926,12 +865,11 @@ DAPI int WINAPI DActionPlayerStartEquirectangularExport(void *player, const wcha
 }
 
 /* The worker stops without a status report and deletes its partial output. */
-DAPI int WINAPI DActionPlayerCancelEquirectangularExport(void *player) {
-    Player *p = (Player *)player;
+DAPI int WINAPI DActionPlayerCancelEquirectangularExport(Player *p) {
     if (!p) return 0;
     lock(p); p->expCancel = TRUE; unlock(p);
     join_thread(&p->expThread, JOIN_MS);
     return 0;
 }
 
-DAPI int WINAPI DActionPlayerContinueEquirectangularExport(void *player) { (void)player; return 0; }
+DAPI int WINAPI DActionPlayerContinueEquirectangularExport(Player *p) { (void)p; return 0; }
