@@ -1802,8 +1802,8 @@ namespace DAction360D.ViewModels
                 return false;
             }
 
-            // メタファイルを削除
-            string filepath = fileData.FilePath;
+            // メタファイルを削除 (named after any view of the recording; FilePath is empty without a cabin view)
+            string filepath = new[] { fileData.FilePath, fileData.FrontFilePath, fileData.RearFilePath }.First(p => !string.IsNullOrEmpty(p));
             // Only ".MOV" files have a log file. Its name drops the extension plus one more
             // character before ".LOG".
             if (filepath.Substring(filepath.Length - 4) == ".MOV")
@@ -1830,7 +1830,7 @@ namespace DAction360D.ViewModels
         private bool DeleteFile(string path)
         {
             //ファイルが存在しない
-            if (path == null)
+            if (string.IsNullOrEmpty(path))
             {
                 return true;
             }
