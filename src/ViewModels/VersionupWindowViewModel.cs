@@ -14,7 +14,16 @@ namespace DAction360D.ViewModels
         /// </summary>
         public static VersionInfo LatestVersionInfo;
 
-        private readonly VersionInfo _VersionInfo = LatestVersionInfo;
+        protected readonly VersionInfo _VersionInfo;
+
+        public VersionupWindowViewModel() : this(LatestVersionInfo)
+        {
+        }
+
+        protected VersionupWindowViewModel(VersionInfo versionInfo)
+        {
+            _VersionInfo = versionInfo;
+        }
 
         public static string CurrentVersion
         {
@@ -50,7 +59,7 @@ namespace DAction360D.ViewModels
         /// <summary>
         /// Called when the window closes; nothing is pending.
         /// </summary>
-        public void Cancel()
+        public virtual void Cancel()
         {
         }
     }
