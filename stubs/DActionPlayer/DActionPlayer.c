@@ -239,15 +239,15 @@ static void move_locked(Player *p, INT64 pos, int status, BOOL forceFile, Report
     r->cb = p->cb;
 }
 
-/* Outside the lock: file change, ContinuePlaylist, status, progress. */
+/* Outside the lock: file change, progress, ContinuePlaylist, status. */
 static void send_report(Report *r) {
     Callbacks *cb = &r->cb;
     if (r->path && cb->fileChange) cb->fileChange(r->path, r->offset, cb->user);
     free(r->path);
+    if (cb->progress) cb->progress(r->pos, cb->user);
     /* ContinuePlaylist goes before Paused, so the managed handler still counts this player Started. */
     if (r->resume != RESUME_NONE && cb->continuePlaylist) cb->continuePlaylist((UINT64)r->resume, cb->user);
     if (r->status >= 0 && cb->status) cb->status(r->status, cb->user);
-    if (cb->progress) cb->progress(r->pos, cb->user);
 }
 
 static void move_to(Player *p, INT64 pos, int status, BOOL forceFile) {
@@ -278,9 +278,10 @@ static void clock_tick(Player *p) {
     Report r;
     INT64 pos, total;
     int resume = RESUME_NONE;
-    ULONGLONG now = GetTickCount64(), elapsed;
+    ULONGLONG now, elapsed;
     lock(p);
-    elapsed = now - p->lastTick;
+    now = GetTickCount64(); /* read under the lock: other calls restart lastTick */
+    elapsed = now > p->lastTick ? now - p->lastTick : 0;
     p->lastTick = now;
     if (p->status != ST_STARTED || p->count == 0 || p->scrub) {
         unlock(p);
@@ -313,12 +314,14 @@ static LRESULT CALLBACK window_proc(HWND hwnd, UINT msg, WPARAM wParam, LPARAM l
     return DefWindowProcW(hwnd, msg, wParam, lParam);
 }
 
+static BOOL own_window(HWND h) { return GetWindowThreadProcessId(h, NULL) == GetCurrentThreadId(); }
+
 /* Destroys the window on its own thread, or asks that thread to (WM_CLOSE -> DestroyWindow). */
 static void close_window(Player *p) {
     HWND h;
     lock(p); h = p->hwnd; p->hwnd = NULL; unlock(p);
     if (!h || !IsWindow(h)) return;
-    if (GetWindowThreadProcessId(h, NULL) == GetCurrentThreadId()) DestroyWindow(h);
+    if (own_window(h)) DestroyWindow(h);
     else PostMessageW(h, WM_CLOSE, 0, 0);
 }
 
@@ -549,16 +552,20 @@ DAPI void *WINAPI DActionPlayerShutdown(Player *p) {
     return p;
 }
 
+/* Resize and visibility may come from a worker thread (setFile runs the players in parallel
+ * while the UI thread waits), so a window of another thread is changed without blocking. */
 DAPI void WINAPI DActionPlayerResizeWindow(Player *p, int width, int height) {
     HWND h = p ? get_hwnd(p) : NULL;
-    if (h) SetWindowPos(h, NULL, 0, 0, width, height, SWP_NOMOVE | SWP_NOZORDER | SWP_NOACTIVATE);
+    if (h) SetWindowPos(h, NULL, 0, 0, width, height, SWP_NOMOVE | SWP_NOZORDER | SWP_NOACTIVATE |
+        (own_window(h) ? 0 : SWP_ASYNCWINDOWPOS));
 }
 
 DAPI void WINAPI DActionPlayerRepaint(Player *p) { if (p) repaint(p); }
 
 DAPI void WINAPI DActionPlayerSetVisibility(Player *p, BOOL visible) {
     HWND h = p ? get_hwnd(p) : NULL;
-    if (h) ShowWindow(h, visible ? SW_SHOWNA : SW_HIDE);
+    if (h && own_window(h)) ShowWindow(h, visible ? SW_SHOWNA : SW_HIDE);
+    else if (h) ShowWindowAsync(h, visible ? SW_SHOWNA : SW_HIDE);
 }
 
 /* ---- playlist --------------------------------------------------------------------------- */
@@ -590,7 +597,7 @@ DAPI int WINAPI DActionPlayerSetPlaylist(Player *p, const wchar_t *const *fileUR
         if (path) cb.getFileInfo(path, (UINT32)i, cb.user);
         free(path);
     }
-    move_to(p, 0, ST_OPENED, TRUE); /* NotifyFileChange(first, 0), Opened, Progress(0) */
+    move_to(p, 0, ST_OPENED, TRUE); /* NotifyFileChange(first, 0), Progress(0), Opened */
     set_rate(p, 1.0f);
     set_status(p, playWhenOpened ? ST_STARTED : ST_PAUSED);
     return 0;
