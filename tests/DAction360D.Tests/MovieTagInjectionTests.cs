@@ -45,12 +45,14 @@ namespace DAction360D.Tests
         }
 
         [Theory]
-        [InlineData(false, true)]
-        [InlineData(true, false)]
-        public void FileWithoutMoovOrVideoTrakIsRejected(bool withMoov, bool withVideo)
+        [InlineData(false, true, "stco")]
+        [InlineData(true, false, "stco")]
+        [InlineData(true, true, "co64")]  // 64-bit chunk offsets, which it can't move
+        public void FileWithoutMoovOrVideoTrakOrStcoIsRejected(bool withMoov, bool withVideo, string offsetBox)
         {
             string inPath = Path.Combine(_dir, "in.mp4"), outPath = Path.Combine(_dir, "out.mp4");
-            File.WriteAllBytes(inPath, BuildMp4(true, null, withMoov, withVideo));
+            var latin1 = Encoding.GetEncoding(28591);
+            File.WriteAllBytes(inPath, latin1.GetBytes(latin1.GetString(BuildMp4(true, null, withMoov, withVideo)).Replace("stco", offsetBox)));
 
             Assert.False(new MovieTagInjection { filePath = inPath }.Injection(MovieTagInjection.StereoMode.Mono, outPath));
             Assert.False(File.Exists(outPath));
