@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Threading;
 using DAction360D.Common;
 using DAction360D.Common.Commands;
 using DAction360D.Models.DataBase;
