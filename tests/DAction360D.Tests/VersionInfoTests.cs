@@ -4,6 +4,8 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using DAction360D.Models.Connection;
+using DAction360D.Properties;
+using DAction360D.ViewModels;
 using Xunit;
 
 namespace DAction360D.Tests
@@ -92,6 +94,22 @@ namespace DAction360D.Tests
         public void NewerAppVersionOnlyAboveProgramVersion(int version, bool expected)
         {
             Assert.Equal(expected, VersionInfoApi.IsNewerAppVersion(new VersionInfo { version = version }));
+        }
+
+        [Fact]
+        public void DeclinedFirmwareIsNotAnnouncedAgainButANewerOneIs()
+        {
+            FirmwareVersionupWindowViewModel.LatestVersionInfo = new VersionInfo { version = 10200 };
+            try
+            {
+                new FirmwareVersionupWindowViewModel { IsNotShowAgain = true }.Cancel();
+                Assert.False(VersionInfoApi.IsNewerFirmwareVersion(new VersionInfo { version = 10200 }));
+                Assert.True(VersionInfoApi.IsNewerFirmwareVersion(new VersionInfo { version = 10201 }));
+            }
+            finally
+            {
+                Settings.Default.Reset();
+            }
         }
 
         [Fact]

@@ -70,12 +70,12 @@ namespace DAction360D.Models.Connection
         }
 
         /// <summary>
-        /// True when the firmware notice is still wanted and the info names a newer firmware than
-        /// the one last noted.
+        /// True while the firmware notice is still wanted, or when the info names a newer firmware
+        /// than the one the user chose not to be told of again.
         /// </summary>
         public static bool IsNewerFirmwareVersion(VersionInfo info)
         {
-            return Settings.Default.IsFirmwareVersionShow && info.version > Settings.Default.FirmwareVersion;
+            return Settings.Default.IsFirmwareVersionShow || info.version > Settings.Default.FirmwareVersion;
         }
     }
 }

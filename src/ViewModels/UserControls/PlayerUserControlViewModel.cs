@@ -45,7 +45,8 @@ namespace DAction360D.ViewModels.UserControls
             MainPlayer = previous.MainPlayer;
             RearPlayer = previous.RearPlayer;
             CabinPlayer = previous.CabinPlayer;
-            Player = previous.Player;
+            // With no file shown there is no player, so deletion stays disabled.
+            Player = _FileData == null ? null : previous.Player;
             _SelectMovie = previous.SelectMovie;
             _DispSpeedLabel = previous.DispSpeedLabel;
             _DispTimeLabel = previous.DispTimeLabel;
@@ -463,8 +464,13 @@ namespace DAction360D.ViewModels.UserControls
                     _OnRecordingButtonClicked = new DelegateCommand(() =>
                     {
                         // A recording is made of one view, so Original records nothing.
-                        if (Player == null || SelectMovie == MappingTableType.Original)
+                        if (Player == null)
                         {
+                            return;
+                        }
+                        if (SelectMovie == MappingTableType.Original)
+                        {
+                            ShowInformationDialog(Languages.InformationCommonTitle, Languages.ScreenRecordingRejectedMessage, MessageBoxImage.Exclamation);
                             return;
                         }
                         if (Player.screenRecordingStatus == DActionPlayer.ScreenRecordingStatus.InProgressRecording)

@@ -622,6 +622,8 @@ namespace DAction360D.Views.UserControls
             var newValue = status == DActionPlayer.ScreenRecordingStatus.InProgressEncoding ||
                            status == DActionPlayer.ScreenRecordingStatus.InProgressRecording;
             UpdateSeekbarThumbOpacity(newValue);
+            // The view stays where the recording started until it ends.
+            CutTypePanel.IsEnabled = !newValue;
         }
 
         private void OnTableTypeChanged(object sender)
