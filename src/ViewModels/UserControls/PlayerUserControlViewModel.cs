@@ -463,11 +463,11 @@ namespace DAction360D.ViewModels.UserControls
                 {
                     _OnRecordingButtonClicked = new DelegateCommand(() =>
                     {
-                        // A recording is made of one view, so Original records nothing.
                         if (Player == null)
                         {
                             return;
                         }
+                        // A recording is made of one view, so Original records nothing.
                         if (SelectMovie == MappingTableType.Original)
                         {
                             ShowInformationDialog(Languages.InformationCommonTitle, Languages.ScreenRecordingRejectedMessage, MessageBoxImage.Exclamation);
