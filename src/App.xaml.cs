@@ -46,10 +46,9 @@ namespace DAction360D
             string startUpPath = "";
             for (int i = 0; i != e.Args.Length; ++i)
             {
-                if (e.Args[i] == "/path")
+                if (e.Args[i] == "/path" && i + 1 < e.Args.Length)
                 {
-                    // Assumes a value follows "/path". Passing "/path" as the last argument throws
-                    // IndexOutOfRange at startup.
+                    // A "/path" with no value after it is ignored.
                     startUpPath = e.Args[i + 1].Trim('\"');
                 }
             }

@@ -97,9 +97,9 @@ namespace DAction360D
             ResetAllExpanderBackground();
 
             // Only the first cached group whose group number and sort date both match the selected
-            // file is highlighted. First() throws if no cached group matches, for example when the
-            // cache was built before the list changed and has not been rebuilt yet.
-            foreach (DependencyObject ele in elements.Where(a => a.RNO == data.DrivingGroupNo && a.date == data.RecDateForSort).First().uielements)
+            // file is highlighted. Nothing is highlighted if no cached group matches, for example
+            // when the cache was built before the list changed and has not been rebuilt yet.
+            foreach (DependencyObject ele in elements.Where(a => a.RNO == data.DrivingGroupNo && a.date == data.RecDateForSort).Take(1).SelectMany(a => a.uielements))
             {
 
                 if (ele is Expander)

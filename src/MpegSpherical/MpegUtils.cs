@@ -146,8 +146,7 @@ namespace MpegSpherical
 
         /// <summary>
         /// Walks sibling trak boxes from origin and returns the first one whose hdlr handler type
-        /// is "vide". When no video track is found it returns 0, not -1, so callers testing for a
-        /// negative result go on to read from offset 0.
+        /// is "vide". When no video track is found it returns -1.
         /// </summary>
         private int getMovieTrakPos(int origin)
         {
@@ -180,7 +179,7 @@ namespace MpegSpherical
                 origin = posTrak + trakSize;
             }
 
-            return 0;
+            return -1;
         }
 
         public CMTGData parseCmtg()
@@ -301,9 +300,11 @@ namespace MpegSpherical
                 return null;
             }
             Bitmap bitmapImage;
+            // A bitmap needs its stream for as long as it lives, so a copy that doesn't is kept.
             using (MemoryStream ms = new MemoryStream(Image_Bytes))
+            using (Bitmap streamBitmap = new Bitmap(ms))
             {
-                bitmapImage = new Bitmap(ms);
+                bitmapImage = new Bitmap(streamBitmap);
                 ms.Close();
             }
             return bitmapImage;

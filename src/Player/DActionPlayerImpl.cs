@@ -712,7 +712,7 @@ namespace DAction360D.Player
                 }
                 else
                 {
-                    return OpenResultCode.InProcessRecording;
+                    return OpenResultCode.NoFile;
                 }
             }
             int result = DActionPlayerSetPlaylist(_playerPtr, pathList, pathList.Count(), playWhenOpened, screenRate);
@@ -843,7 +843,7 @@ namespace DAction360D.Player
             // The signed wheel delta is the high word of wParam: positive means away from the
             // user, which zooms in. Outside the render window the wheel is raised as wheelEvent
             // (+1 or -1) instead, but only while _raiseWheelEvent is set.
-            int delta = (wParam.ToInt32() >> 16);
+            int delta = (short)(wParam.ToInt64() >> 16);
 
             if (CursorPositionInside())
             {

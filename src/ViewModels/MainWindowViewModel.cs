@@ -1540,8 +1540,9 @@ namespace DAction360D.ViewModels
         public void DisplayDateFormatChanged()
         {
             OnDisplayDateFormatChanged(this, new EventArgs());
-            // The collection is rebuilt so the list redraws its dates in the new format.
-            Files = new ObservableCollection<FileData>(_AllFiles);  // 一覧を更新
+            // The collection is rebuilt so the list redraws its dates in the new format. Before a
+            // folder is loaded there is no list to redraw.
+            Files = _AllFiles == null ? null : new ObservableCollection<FileData>(_AllFiles);  // 一覧を更新
         }
 
         public event EventHandler<EventArgs> OnDisplaySpeedFormatChanged = delegate { };

@@ -259,6 +259,9 @@ namespace DAction360D.Views
         {
             // フルスクリーンウィンドウからプレイヤーを退避
             DismissPlayerFromWindow();
+            // The closed window no longer follows the view model.
+            if (DataContext is PlayerUserControlViewModel vm)
+                vm.PropertyChanged -= Vm_PropertyChanged;
 
             // キャンバスを戻す
             MainPlayer.RepaintDelay(300);
@@ -385,6 +388,9 @@ namespace DAction360D.Views
         /// <param name="e">イベント情報</param>
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The previous view model is no longer followed.
+            if (e.OldValue is PlayerUserControlViewModel oldVm)
+                oldVm.PropertyChanged -= Vm_PropertyChanged;
             // A DataContext set before the players exist subscribes nothing.
             if (MainPlayer == null)
             {

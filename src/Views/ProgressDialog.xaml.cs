@@ -175,7 +175,7 @@ namespace DAction360D.Views
                 e.Cancel = true;
                 // The handler runs later on the dispatcher, after Closing has returned.
                 Dispatcher.InvokeAsync(() => {
-                    ProgressDialogCanceled(this, new EventArgs());
+                    ProgressDialogCanceled?.Invoke(this, new EventArgs());
                     ProgressDialogCanceled = null;
                 });
                 isCanceling = true;
@@ -250,7 +250,9 @@ namespace DAction360D.Views
                     bool taskResult = false;
                     // A token that is already cancelled before start leaves the task Canceled.
                     // ContinueWith runs for every outcome, so a faulted action gives false here
-                    // without reaching the catch.
+                    // without reaching the catch, and its exception is kept in Exception. It runs
+                    // on the dialog's dispatcher, so the cancel handlers never see the source
+                    // disposed.
                     await Task.Factory.StartNew(
                         () => action(cancellationToken),
                         cancellationToken)
@@ -259,11 +261,12 @@ namespace DAction360D.Views
                         CancellationTokenSource.Dispose();
                         CancellationTokenSource = null;
                         taskResult = !t.IsCanceled && !t.IsFaulted;
-                    });
+                        Exception = t.Exception?.InnerException;
+                    }, TaskScheduler.FromCurrentSynchronizationContext());
 
-                    // After the await, this runs on the dialog's dispatcher. If Window_Closing
-                    // cancels the close this triggers, the ForceClose in finally closes the
-                    // window.
+                    // After the await, this runs on the dialog's dispatcher. The action has ended,
+                    // so the window may close and keep this result.
+                    IsCancelable = true;
                     DialogResult = taskResult;
                 }
                 catch (Exception e)

@@ -26,7 +26,7 @@ namespace DAction360D.Models.DataBase
         /// <summary>
         /// SQLiteの接続文字列ビルダー
         /// </summary>
-        static SQLiteConnectionStringBuilder ConnectionString = new SQLiteConnectionStringBuilder() { DataSource = DBFilePath };
+        static SQLiteConnectionStringBuilder ConnectionString = new SQLiteConnectionStringBuilder() { DataSource = DBFilePath, ForeignKeys = true };
 
         /// <summary>
         /// 外部キー制約を有効化するコマンド
@@ -452,6 +452,8 @@ namespace DAction360D.Models.DataBase
             var isSuccess = false;
 
             command.CommandText = InsertFilesCommand;
+            // The command is shared by the whole batch, so the previous row's parameters go first.
+            command.Parameters.Clear();
             command.Parameters.Add(FilesColumnFileType, DbType.Int32);
             command.Parameters.Add(FilesColumnMovieType, DbType.Int32);
             command.Parameters.Add(FilesColumnRecType, DbType.Int32);
@@ -563,6 +565,7 @@ namespace DAction360D.Models.DataBase
         public static bool DeleteFile(SQLiteCommand command, int id)
         {
             command.CommandText = DeleteFilesCommand;
+            command.Parameters.Clear();
             command.Parameters.Add(CommonId, DbType.Int32);
             command.Parameters[CommonId].Value = id;
 
@@ -723,6 +726,7 @@ namespace DAction360D.Models.DataBase
             var isSuccess = false;
 
             command.CommandText = InsertLocationsCommand;
+            command.Parameters.Clear();
             command.Parameters.Add(LocationsColumnFileId, DbType.Int32);
             command.Parameters.Add(LocationsColumnLat, DbType.Double);
             command.Parameters.Add(LocationsColumnLon, DbType.Double);
@@ -917,10 +921,11 @@ namespace DAction360D.Models.DataBase
 
                 Bitmap bitmap = null;
                 using (var stream = new MemoryStream(ThumbBin))
+                using (var streamBitmap = new Bitmap(stream))
                 {
                     // Every read decodes a new Bitmap from ThumbBin, so each caller gets its own
-                    // instance.
-                    bitmap = new Bitmap(stream);
+                    // instance, copied so that it doesn't need the closed stream.
+                    bitmap = new Bitmap(streamBitmap);
                 }
 
                 return bitmap;

@@ -151,6 +151,9 @@ namespace DAction360D.Views.UserControls
             foreach (var player in Players)
                 player.reset();
 
+            // The previous view model is no longer followed.
+            if (e.OldValue is PlayerUserControlViewModel oldVm)
+                oldVm.PropertyChanged -= Vm_PropertyChanged;
             var vm = this.DataContext as PlayerUserControlViewModel;
             if (vm == null)
                 return;
@@ -209,8 +212,8 @@ namespace DAction360D.Views.UserControls
             // The value 10 is the midpoint of the 0 to 20 gamma slider.
             vm.Gamma = 10;
 
-            // A handler is added each time the DataContext changes and is never removed here. A
-            // view model that is set again receives one more subscription.
+            // The handler is added each time the DataContext changes and removed from the previous
+            // view model above.
             vm.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Vm_PropertyChanged);
             if (FullScreenWindow != null) FullScreenWindow.DataContext = this.DataContext;
             // While recording, no files are opened. The data source and table types are still
@@ -259,9 +262,9 @@ namespace DAction360D.Views.UserControls
             bool hasMain = false, hasRear = false, hasCabin = false;
             float screenRate = 1.0f;
             // Float.TryParse sets screenRate to 0 when the text does not parse, for example while
-            // the box is still empty, so the 1.0 default does not survive a failed parse. A text
+            // the box is still empty, so the 1.0 default is set again after a failed parse. A text
             // such as "1.5x" has its "x" stripped and parses to 1.5.
-            float.TryParse(SpeedRate.Text.Replace("x", ""), out screenRate);
+            if (!float.TryParse(SpeedRate.Text.Replace("x", ""), out screenRate)) screenRate = 1.0f;
             // The three files are opened concurrently, and Parallel.Invoke returns only after all
             // three finish. The has* flags are read only after this point, so nothing reads them
             // while they are being written.
@@ -615,9 +618,9 @@ namespace DAction360D.Views.UserControls
                 case MappingTableType.BypassFront: player = MainPlayer; break;
                 case MappingTableType.BypassRear: player = RearPlayer; break;
                 case MappingTableType.Panorama: player = CabinPlayer; break;
-                case MappingTableType.Original: break;
+                case MappingTableType.Original: player = vm.Player; break;
             }
-            // In Original no player is selected here, so player stays null.
+            // In Original the view model's player, which raised the change, is asked.
             DActionPlayer.ScreenRecordingStatus status = player.screenRecordingStatus;
             var newValue = status == DActionPlayer.ScreenRecordingStatus.InProgressEncoding ||
                            status == DActionPlayer.ScreenRecordingStatus.InProgressRecording;
