@@ -25,28 +25,28 @@ namespace MpegSpherical
             if (fileStream == null)
                 return new MpegBox();
 
-            int pos1 = getBoxPosition("moov", 0);
-            if (pos1 < 0)
+            int posMoov = getBoxPosition("moov", 0);
+            if (posMoov < 0)
             {
                 fileStream.Close();
                 return new MpegBox();
             }
 
-            int pos4 = getBoxPosition("udta", pos1 + 8);
-            if (pos4 < 0)
+            int posUdta = getBoxPosition("udta", posMoov + 8);
+            if (posUdta < 0)
             {
                 fileStream.Close();
                 return new MpegBox();
             }
 
-            int pos7 = getBoxPosition("CMTG", pos4 + 8);
-            if (pos7 < 0)
+            int posCmtg = getBoxPosition("CMTG", posUdta + 8);
+            if (posCmtg < 0)
             {
                 fileStream.Close();
                 return new MpegBox();
             }
 
-            MpegBox box = getBoxData(pos7);
+            MpegBox box = getBoxData(posCmtg);
             fileStream.Close();
 
             return box;
@@ -59,15 +59,15 @@ namespace MpegSpherical
             if (fileStream == null)
                 return 0;
 
-            int pos1 = getBoxPosition("moov", 0);
-            if (pos1 < 0)
+            int posMoov = getBoxPosition("moov", 0);
+            if (posMoov < 0)
             {
                 fileStream.Close();
                 return 0;
             }
 
-            int pos2 = getBoxPosition("mvhd", pos1 + 8);
-            if (pos2 < 0)
+            int posMvhd = getBoxPosition("mvhd", posMoov + 8);
+            if (posMvhd < 0)
             {
                 fileStream.Close();
                 return 0;
@@ -76,7 +76,7 @@ namespace MpegSpherical
             // mvhd fields are big-endian, so the bytes are reversed before BitConverter. Offset 20
             // assumes a version-0 mvhd: 8-byte header, 4 bytes version/flags, then 4-byte creation
             // and modification times put the time scale at 20 and the duration at 24.
-            long TimeScale = BitConverter.ToInt32(read(pos2 + 20, 4).Reverse().ToArray(), 0);
+            long TimeScale = BitConverter.ToInt32(read(posMvhd + 20, 4).Reverse().ToArray(), 0);
             // A zero time scale would divide by zero below, so the file is reported as having no
             // duration.
             if (TimeScale == 0)
@@ -85,7 +85,7 @@ namespace MpegSpherical
                 return 0;
             }
 
-            long Duration = BitConverter.ToInt32(read(pos2 + 24, 4).Reverse().ToArray(), 0);
+            long Duration = BitConverter.ToInt32(read(posMvhd + 24, 4).Reverse().ToArray(), 0);
             fileStream.Close();
             // Converts time-scale units to milliseconds; e.g. duration 90000 at time scale 30000
             // gives 3.0 seconds, returned as 3000.
@@ -103,15 +103,15 @@ namespace MpegSpherical
             {
                 return 0;
             }
-            int pos1 = getBoxPosition("moov", 0);
-            if (pos1 < 0)
+            int posMoov = getBoxPosition("moov", 0);
+            if (posMoov < 0)
             {
                 fileStream.Close();
                 return 0;
             }
 
-            int pos2 = getBoxPosition("mvhd", pos1 + 8);
-            if (pos2 < 0)
+            int posMvhd = getBoxPosition("mvhd", posMoov + 8);
+            if (posMvhd < 0)
             {
                 fileStream.Close();
                 return 0;
@@ -119,15 +119,15 @@ namespace MpegSpherical
 
             // The first trak may be an audio or other track, so the video track is searched for by
             // its handler type.
-            int pos5 = getMovieTrakPos(pos1 + 8);
-            if(pos5 <  0)
+            int posTrak = getMovieTrakPos(posMoov + 8);
+            if(posTrak <  0)
             {
                 fileStream.Close();
                 return 0;
             }
 
-            int pos6 = getBoxPosition("tkhd", pos5 + 8);
-            if (pos6 < 0)
+            int posTkhd = getBoxPosition("tkhd", posTrak + 8);
+            if (posTkhd < 0)
             {
                 fileStream.Close();
                 return 0;
@@ -135,8 +135,8 @@ namespace MpegSpherical
 
             // The tkhd width and height are 16.16 fixed-point values 84 and 88 bytes from the box
             // start. The offsets assume a version-0 tkhd.
-            int width = BitConverter.ToInt32(read(pos6 + 4 + 80, 4).Reverse().ToArray(), 0);
-            int height = BitConverter.ToInt32(read(pos6 + 4 + 80 + 4, 4).Reverse().ToArray(), 0);
+            int width = BitConverter.ToInt32(read(posTkhd + 4 + 80, 4).Reverse().ToArray(), 0);
+            int height = BitConverter.ToInt32(read(posTkhd + 4 + 80 + 4, 4).Reverse().ToArray(), 0);
             // Drops the 16 fractional bits, so a stored 0x04380000 becomes 1080.
             height = height >> 16;
             fileStream.Close();
@@ -166,9 +166,9 @@ namespace MpegSpherical
 
                 // The handler type sits 16 bytes into hdlr, after size, type, version/flags and
                 // pre_defined.
-                byte[] codec = read(posHdlr + 16, 4);
-                String codecName = Encoding.ASCII.GetString(codec);
-                if (codecName == "vide")
+                byte[] handler = read(posHdlr + 16, 4);
+                String handlerType = Encoding.ASCII.GetString(handler);
+                if (handlerType == "vide")
                     return posTrak;
 
                 int trakSize = BitConverter.ToInt32(read(posTrak, 4).Reverse().ToArray(), 0);
@@ -204,7 +204,7 @@ namespace MpegSpherical
 
                 // Every CMTG field is big-endian. The offsets include the 8-byte box header,
                 // because getBoxData returns the whole box.
-                int headderSize = BitConverter.ToInt32(getBytes(cmtg, position, length = 4).Reverse().ToArray(), 0);
+                int headerSize = BitConverter.ToInt32(getBytes(cmtg, position, length = 4).Reverse().ToArray(), 0);
                 position += length;
 
                 // Each bare "position +=" step skips a field that is not read.
@@ -269,10 +269,10 @@ namespace MpegSpherical
                 byte[] thumbnailData = getBytes(cmtg, position, (int)thumbnailSize);
                 position += (int)thumbnailSize;
 
-                Bitmap Image = ConvertBytesToImage(thumbnailData);
+                Bitmap thumbnailImage = ConvertBytesToImage(thumbnailData);
                         
                 cmtgData.thumbnailSize = thumbnailSize;
-                cmtgData.thumbnail = Image;
+                cmtgData.thumbnail = thumbnailImage;
 
             }
             catch { }
