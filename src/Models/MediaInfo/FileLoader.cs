@@ -26,8 +26,8 @@ namespace DAction360D.Models.MediaInfo
 
 
         static string FileRegexPattern = @"^\d{8}_\d{6}_\d{4}(?-i)(?:M|G|P|N)(?:F|R|C)?\.(?:MOV|LOG)$";
-        static string MovExtention = ".MOV";
-        static string LogExtention = ".LOG";
+        static string MovExtension = ".MOV";
+        static string LogExtension = ".LOG";
         static string LocationReversalStringLat = "S";
         static string LocationReversalStringLon = "W";
 
@@ -95,25 +95,25 @@ namespace DAction360D.Models.MediaInfo
 
                 var movPaths =
                     (from x in allFiles where
-                         Path.GetFileName(x).EndsWith(MovExtention)
+                         Path.GetFileName(x).EndsWith(MovExtension)
                      select x
                     ).OrderBy(x => x).ToList();
 
                 var logs =
                     (from x in allFiles where
-                         Path.GetFileName(x).EndsWith(LogExtention)
+                         Path.GetFileName(x).EndsWith(LogExtension)
                      select x
                     ).ToList();
 
                 if (cToken != null)
                     ((CancellationToken)cToken).ThrowIfCancellationRequested();
 
-                List<string> newErrmMsgs;
-                List<string> newPlyErrmMsgs;
-                files.AddRange(LoadMovies(movPaths, logs, out newErrmMsgs, out newPlyErrmMsgs, cToken));
+                List<string> newErrorMessages;
+                List<string> newPlayableErrorMessages;
+                files.AddRange(LoadMovies(movPaths, logs, out newErrorMessages, out newPlayableErrorMessages, cToken));
 
-                errorMessages.AddRange(newErrmMsgs);
-                playableErrorMessages.AddRange(newPlyErrmMsgs);
+                errorMessages.AddRange(newErrorMessages);
+                playableErrorMessages.AddRange(newPlayableErrorMessages);
 
             }
             catch (OperationCanceledException cx)
@@ -152,7 +152,7 @@ namespace DAction360D.Models.MediaInfo
                     MpegUtils.CMTGData cmtgData = mpegUtils.parseCmtg();
 
                     if (cmtgData.recKind == -1)
-                        throw new Exception("rekKindのパースに失敗しました。");
+                        throw new Exception("recKindのパースに失敗しました。");
 
                     if (Settings.Default.ApplicationType == 0 && cmtgData.productNumber != "DC4000R")
                     {
@@ -169,14 +169,14 @@ namespace DAction360D.Models.MediaInfo
                     // resolution of the entry already built from that cabin file. Rear (2) does
                     // the same when a cabin or front sibling exists. If no entry holds the path
                     // yet, processing falls through and a new entry is built.
-                    if (cmtgData.movieType == 0)
+                    if (cmtgData.movieType == (int)MovieType.Front)
                     {
                         if (File.Exists(GetMovieTypePath(path, MovieType.Cabin)))
                         {
-                            var filelLst = files.Where(@file => @file.FrontFilePath == path);
-                            if (filelLst.Count() > 0)
+                            var fileList = files.Where(@file => @file.FrontFilePath == path);
+                            if (fileList.Count() > 0)
                             {
-                                foreach (var file in filelLst)
+                                foreach (var file in fileList)
                                 {
                                     file.FrontResolution = mpegUtils.GetFrameSize();
                                 }
@@ -184,14 +184,14 @@ namespace DAction360D.Models.MediaInfo
                             }
                         }
                     }
-                    else if (cmtgData.movieType == 2)
+                    else if (cmtgData.movieType == (int)MovieType.Rear)
                     {
                         if (File.Exists(GetMovieTypePath(path, MovieType.Cabin)) || File.Exists(GetMovieTypePath(path, MovieType.Front)))
                         {
-                            var filelLst = files.Where(@file => @file.RearFilePath == path);
-                            if (filelLst.Count() > 0)
+                            var fileList = files.Where(@file => @file.RearFilePath == path);
+                            if (fileList.Count() > 0)
                             {
-                                foreach (var file in filelLst)
+                                foreach (var file in fileList)
                                 {
                                     file.RearResolution = mpegUtils.GetFrameSize();
                                 }
@@ -208,8 +208,7 @@ namespace DAction360D.Models.MediaInfo
                         // the stored wall-clock time is not shifted by any time zone. A value of 0
                         // leaves RecDate null, and the file's last-write time fills it later.
                         long milliUnixTime = cmtgData.startTime * 1000;
-                        DateTime date = unixEpoch + TimeSpan.FromMilliseconds(milliUnixTime);
-                        fData.RecDate = date;
+                        fData.RecDate = unixEpoch + TimeSpan.FromMilliseconds(milliUnixTime);
                     }
 
                     fData.RecType = (int)cmtgData.recKind;
@@ -233,8 +232,8 @@ namespace DAction360D.Models.MediaInfo
                             break;
                         case "P":
                             // A "P" file counts as protected only when the embedded recording kind
-                            // is Important or 3. Otherwise its folder type is Unknown.
-                            if(fData.RecType == (int)RecType.CRASH || fData.RecType == 3)
+                            // is CRASH or PARKING. Otherwise its folder type is NONE.
+                            if(fData.RecType == (int)RecType.CRASH || fData.RecType == (int)RecType.PARKING)
                             {
                                 fData.FolderType = (int)FolderType.PARKING;
                             }
@@ -305,7 +304,7 @@ namespace DAction360D.Models.MediaInfo
                 // removed and the extension changed to .LOG. Example: ..._0001NF.MOV becomes
                 // ..._0001N.LOG. Log read failures are swallowed, so the clip loads without GPS or
                 // RNO.
-                var logPath = Path.ChangeExtension(path.Remove(path.LastIndexOf(".") - 1, 1), LogExtention);
+                var logPath = Path.ChangeExtension(path.Remove(path.LastIndexOf(".") - 1, 1), LogExtension);
                 if (logs.Contains(logPath))
                 {
                     try
@@ -344,8 +343,7 @@ namespace DAction360D.Models.MediaInfo
             
             try
             {
-                int movType = (int)cmtgData.movieType;
-                switch (movType)
+                switch ((int)cmtgData.movieType)
                 {
                     case (int)MovieType.Cabin:
                         fData.Resolution = mpegUtils.GetFrameSize();    //解像度
@@ -401,14 +399,14 @@ namespace DAction360D.Models.MediaInfo
             if (filePath == null || filePath.Length <= 0) return null;
 
             string[] strs = filePath.Split(sep);
-            int strLen = strs.Length - 1;
+            int lastIndex = strs.Length - 1;
 
             if (movieType == MovieType.Cabin)
-                strs[strLen] = strs[strLen].Substring(0, strs[strLen].IndexOf(".") - 1) + "c" + MovExtention;
+                strs[lastIndex] = strs[lastIndex].Substring(0, strs[lastIndex].IndexOf(".") - 1) + "c" + MovExtension;
             else if (movieType == MovieType.Front)
-                strs[strLen] = strs[strLen].Substring(0, strs[strLen].IndexOf(".") - 1) + "f" + MovExtention;
+                strs[lastIndex] = strs[lastIndex].Substring(0, strs[lastIndex].IndexOf(".") - 1) + "f" + MovExtension;
             else if (movieType == MovieType.Rear)
-                strs[strLen] = strs[strLen].Substring(0, strs[strLen].IndexOf(".") - 1) + "r" + MovExtention;
+                strs[lastIndex] = strs[lastIndex].Substring(0, strs[lastIndex].IndexOf(".") - 1) + "r" + MovExtension;
             else
                 return null;
 
@@ -422,12 +420,12 @@ namespace DAction360D.Models.MediaInfo
             if (filePath == null || filePath.Length <= 0) return null;
 
             string[] strs = filePath.Split(sep);
-            int strLen = strs.Length - 1;
+            int lastIndex = strs.Length - 1;
             // The fifth character from the end is the view letter in NAME.EXT. Anything other than
             // f or r, in either case, counts as cabin. Names shorter than 5 characters throw.
-            if (strs[strLen].Substring(strs[strLen].Length - 5, 1) == "f" || strs[strLen].Substring(strs[strLen].Length - 5, 1) == "F")
+            if (strs[lastIndex].Substring(strs[lastIndex].Length - 5, 1) == "f" || strs[lastIndex].Substring(strs[lastIndex].Length - 5, 1) == "F")
                 return MovieType.Front;
-            else if (strs[strLen].Substring(strs[strLen].Length - 5, 1) == "r" || strs[strLen].Substring(strs[strLen].Length - 5, 1) == "R")
+            else if (strs[lastIndex].Substring(strs[lastIndex].Length - 5, 1) == "r" || strs[lastIndex].Substring(strs[lastIndex].Length - 5, 1) == "R")
                 return MovieType.Rear;
             else
                 return MovieType.Cabin;
@@ -458,9 +456,9 @@ namespace DAction360D.Models.MediaInfo
             if (filePath == null || filePath.Length <= 0) return null;
 
             string[] strs = filePath.Split(sep);
-            int strLen = strs.Length - 1;
+            int lastIndex = strs.Length - 1;
 
-            strs[strLen] = strs[strLen].Substring(0, strs[strLen].IndexOf(".") - 1) + chr + MovExtention;
+            strs[lastIndex] = strs[lastIndex].Substring(0, strs[lastIndex].IndexOf(".") - 1) + chr + MovExtension;
             string path = string.Join("/", strs);
 
             // File.Exists is case-insensitive on Windows. GetFiles returns the name with its real
@@ -468,10 +466,10 @@ namespace DAction360D.Models.MediaInfo
             // part of the pattern.
             if (File.Exists(Uri.UnescapeDataString(path)))
             {
-                var paths = Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path)).Single();
-                if (Regex.IsMatch(Path.GetFileName(paths), FileRegexPattern))
+                var actualPath = Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileName(path)).Single();
+                if (Regex.IsMatch(Path.GetFileName(actualPath), FileRegexPattern))
                 {
-                    return paths;
+                    return actualPath;
                 }
             }
 
@@ -589,12 +587,12 @@ namespace DAction360D.Models.MediaInfo
             {
                 while (!sr.EndOfStream)
                 {
-                    var temp = sr.ReadLine();
-                    if (!string.IsNullOrEmpty(temp))
+                    var line = sr.ReadLine();
+                    if (!string.IsNullOrEmpty(line))
                     {
-                        if (temp.IndexOf("=") >= 0)
+                        if (line.IndexOf("=") >= 0)
                         {
-                            string[] keyVal = temp.Split('=');
+                            string[] keyVal = line.Split('=');
                             // A line with more than one '=' splits into more than two parts and is
                             // ignored. A non-numeric RNO value makes int.Parse throw, which aborts
                             // the whole log read.
@@ -617,9 +615,9 @@ namespace DAction360D.Models.MediaInfo
                                 }
                             }
                         }
-                        else if (temp.StartsWith("$"))
+                        else if (line.StartsWith("$"))
                         {
-                            string[] nmea = temp.Split(',');
+                            string[] nmea = line.Split(',');
                             // Only RMC sentences that split into exactly 13 fields are used, so a
                             // sentence with a different field count is skipped.
                             if (nmea.Count() == 13 && nmea[0].EndsWith("RMC"))
@@ -648,10 +646,10 @@ namespace DAction360D.Models.MediaInfo
 
                                     location.Lon = GetLocationDegreeFromRMCFormattedString(lonStr, LocationReversalStringLon.Equals(lonEwStr));
 
-                                    double tryOut;
-                                    if (double.TryParse(nmea[7], out tryOut))
+                                    double speed;
+                                    if (double.TryParse(nmea[7], out speed))
                                     {
-                                        location.Speed = tryOut;
+                                        location.Speed = speed;
                                     }
                                     else
                                     {
