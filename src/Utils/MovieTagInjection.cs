@@ -14,7 +14,7 @@ namespace DAction360D.Utils
     internal class MovieTagInjection
     {
         /// <summary>
-        /// Header, body and footer form the XML payload of the uuid box, and ParseSpherical joins
+        /// Header, body and footer form the XML payload of the uuid box, and BuildSphericalTag joins
         /// them in that order.
         /// </summary>
         private const string SPHERICAL_XML_HEADER = "<?xml version=\"1.0\"?>\n<rdf:SphericalVideo\n" +
@@ -77,7 +77,7 @@ namespace DAction360D.Utils
             }
 
             // Built first because its length drives every offset shift below.
-            byte[] sphericalTag = ParseSpherical(stereoMode);
+            byte[] sphericalTag = BuildSphericalTag(stereoMode);
             // mdat's position is used only to decide whether chunk offsets move.
             long mdatPos = GetBoxPosition("mdat", 0);
             if(mdatPos < 0){
@@ -161,16 +161,16 @@ namespace DAction360D.Utils
             // Tail length, assuming the traks sit back to back. Example: moov at 32 with size
             // 5000, traks at 40 (1200 bytes) and 1240 (800 bytes). Then 5000 - 1200 - 800 - 8 =
             // 2992, and 2040 + 2992 = 5032, which is moov's end.
-            long nextPos = moovBox.size - movieTrakBox.size - soundTrakBox.size - (trakStart - moovPos);
+            long nextLength = moovBox.size - movieTrakBox.size - soundTrakBox.size - (trakStart - moovPos);
             // A gap between the traks makes the computed tail run past moov, so that layout is
             // rejected here.
-            if (nextPos < 0 || spherePos + nextPos > moovEnd)
+            if (nextLength < 0 || spherePos + nextLength > moovEnd)
             {
                 fileStream.Close();
                 return false;
             }
 
-            byte[] nextData = Read(spherePos, nextPos);
+            byte[] nextData = Read(spherePos, nextLength);
             if (nextData == null)
             {
                 fileStream.Close();
@@ -253,7 +253,7 @@ namespace DAction360D.Utils
         /// <summary>
         /// Builds the whole uuid box: 4-byte big-endian size, "uuid", the 16-byte id, then the XML.
         /// </summary>
-        private byte[] ParseSpherical(StereoMode mode)
+        private byte[] BuildSphericalTag(StereoMode mode)
         {
             string sphericalXml = SPHERICAL_XML_HEADER + SPHERICAL_XML_CONTENTS;
 

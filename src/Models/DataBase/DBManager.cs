@@ -514,8 +514,7 @@ namespace DAction360D.Models.DataBase
                         // SQLite returns the integer as a 64-bit value. Going through ToString and
                         // int.Parse converts it to int, and an id above int.MaxValue would throw
                         // here.
-                        var id = int.Parse(reader[CommonId].ToString());
-                        data.Id = id;
+                        data.Id = int.Parse(reader[CommonId].ToString());
                     }
                     else
                     {
@@ -752,10 +751,9 @@ namespace DAction360D.Models.DataBase
                     if (reader.HasRows)
                     {
                         reader.Read();
-                        var id = int.Parse(reader[CommonId].ToString());
                         // The generated id is written back into the caller's LocationData
                         // instance.
-                        data.Id = id;
+                        data.Id = int.Parse(reader[CommonId].ToString());
                     }
                     else
                     {
