@@ -71,8 +71,8 @@ namespace DAction360D.Player
 
             if (status == (int)V360TaskStatus.V360STATUS_DONE || status == (int)V360TaskStatus.V360STATUS_ERROR)
             {
-                bool retval = status == (int)V360TaskStatus.V360STATUS_DONE;
-                _callback.DActionEncoderCallbackResult(this, retval);
+                bool success = status == (int)V360TaskStatus.V360STATUS_DONE;
+                _callback.DActionEncoderCallbackResult(this, success);
                 _player.restoreRenderSettings();
             }
         }

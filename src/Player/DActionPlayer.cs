@@ -167,7 +167,7 @@ namespace DAction360D.Player
 
         #region Methods
 
-        //plyer control
+        //player control
         public abstract void zoomIn();
         public abstract void zoomOut();
         public abstract void zoomCheck();
@@ -184,12 +184,12 @@ namespace DAction360D.Player
         public abstract void setVisibility(bool visible);
 
         // variable control
-        public abstract void seek(long hnsTime);
+        public abstract void seek(long msTime);
         public abstract void seekEnd();
         public abstract void setScrub(bool bScrub);
 
         // render config
-        public abstract void updateRenderSettings(bool drawSpeed, bool drawTime, bool enablePrivacyFilter, float PrivavacyFilterValue, bool originalMainPlayer, MovieType movieType, bool creditPlayer, MappingTableType selectMovie);
+        public abstract void updateRenderSettings(bool drawSpeed, bool drawTime, bool enablePrivacyFilter, float privacyFilterValue, bool originalMainPlayer, MovieType movieType, bool creditPlayer, MappingTableType selectMovie);
         public abstract void restoreRenderSettings();
         public abstract void UpdateDisplayDateFormatSettings(DisplayDateFormatType type);
         public abstract void UpdateDisplaySpeedFormatSettings(DisplaySpeedFormatType type);
@@ -207,7 +207,7 @@ namespace DAction360D.Player
         public abstract bool takeScreenshot(bool drawTime, bool drawSpeed, bool drawLogo, int width, int height, MappingTableType selectMovie);
         #endregion
 
-        #region Lifecycle MEthdos
+        #region Lifecycle Methods
 
         public abstract bool initialize(Window parentWindow, Decorator targetElement, Int32Rect glWindowRect);
         public abstract void finalize();

@@ -363,25 +363,25 @@ namespace DAction360D.Player
         /// </summary>
         public override void setScrub(bool bScrub)
         {
-            bool seek = false;
+            bool setNextPosition = false;
 
             if (bScrub == false)
             {
-                seek = true;
+                setNextPosition = true;
             }
             else
             {
                 long hnsTime;
                 uint index;
-                long hnsSegmentDuration;
+                long hnsPositionInSegment;
 
-                if (DActionPlayerGetPosition(_playerPtr, out hnsTime, out index, out hnsSegmentDuration))
+                if (DActionPlayerGetPosition(_playerPtr, out hnsTime, out index, out hnsPositionInSegment))
                 {
                     _hnsSeekPosition = hnsTime;
                 }
             }
 
-            DActionPlayerEnableScrub(_playerPtr, bScrub, seek, _hnsSeekPosition);
+            DActionPlayerEnableScrub(_playerPtr, bScrub, setNextPosition, _hnsSeekPosition);
         }
 
         /// <summary>
@@ -474,10 +474,10 @@ namespace DAction360D.Player
             DAction360D.Models.DataBase.FileData attr = _dataSource.GetFileDataAtIndex((int)index);
             float speed = -1.0f;
 
-            DateTime _dtDateTimeStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // The recording start time is passed to the native player as whole seconds since the
             // Unix epoch (UTC).
-            ulong recordedTime = (ulong)(attr.RecDate.Value - _dtDateTimeStart).TotalSeconds;
+            ulong recordedTime = (ulong)(attr.RecDate.Value - unixEpoch).TotalSeconds;
 
             if (attr.Locations != null && attr.Locations.Count > 0)
             {
@@ -510,8 +510,8 @@ namespace DAction360D.Player
         {
             DAction360D.Models.DataBase.FileData attr = _dataSource.GetFileDataAtIndex(0);
 
-            UInt32 _VideoWidth = 1920;
-            UInt32 _VideoHeight = 1920;
+            UInt32 videoWidth = 1920;
+            UInt32 videoHeight = 1920;
 
             // Bypass views use the camera's own height. 1080 maps to a width of 1920, and any
             // other height maps to 1280. Panorama output is twice as wide as it is tall; for
@@ -520,22 +520,22 @@ namespace DAction360D.Player
             switch (tableType)
             {
                 case MappingTableType.BypassFront:
-                    _VideoHeight = (UInt32)attr.FrontResolution;
-                    _VideoWidth = (UInt32)(_VideoHeight == 1080 ? 1920 : 1280);
+                    videoHeight = (UInt32)attr.FrontResolution;
+                    videoWidth = (UInt32)(videoHeight == 1080 ? 1920 : 1280);
                     break;
                 case MappingTableType.BypassRear:
-                    _VideoHeight = (UInt32)attr.RearResolution;
-                    _VideoWidth = (UInt32)(_VideoHeight == 1080 ? 1920 : 1280);
+                    videoHeight = (UInt32)attr.RearResolution;
+                    videoWidth = (UInt32)(videoHeight == 1080 ? 1920 : 1280);
                     break;
                 case MappingTableType.Panorama:
-                    _VideoHeight = (UInt32)attr.Resolution;
-                    _VideoWidth = (UInt32)(attr.Resolution * 2);
+                    videoHeight = (UInt32)attr.Resolution;
+                    videoWidth = (UInt32)(attr.Resolution * 2);
                     break;
             }
 
             // A frame larger than full HD needs the 4K encoder; without it the user is told and
             // nothing is recorded.
-            if ((_VideoWidth > 1920 || _VideoHeight > 1080) && !_encoderCapability.canEncode4K)
+            if ((videoWidth > 1920 || videoHeight > 1080) && !_encoderCapability.canEncode4K)
             {
                 callback?.Invoke(EncoderNotice.IncapableEncode4K);
                 return false;
@@ -546,7 +546,7 @@ namespace DAction360D.Player
             long hnsCaptureStartTime = _msCurrentPosition * 10000;
             var result = DActionPlayerScreenRecordingStartCapture(_playerPtr, hnsCaptureStartTime,
                 _timeLabelEnabled, (_speedLabelEnabled && (attr.FileType == (int)FileType.Normal)),
-                _VideoWidth, _VideoHeight);
+                videoWidth, videoHeight);
 
             if (result == 0)
             {
@@ -592,7 +592,7 @@ namespace DAction360D.Player
 
         public override bool IsVisible => _renderTarget.IsVisible;
 
-        #region initializetion
+        #region initialization
         Decorator _renderTarget;
         public override bool initialize(Window parentWindow, Decorator targetElement, System.Windows.Int32Rect glWindowRect)
         {
@@ -656,19 +656,17 @@ namespace DAction360D.Player
             targetElement.Child = _classWin32;
             _classWin32.MessageHook += new HwndSourceHook(ControlMsgFilter);
 
-            uint hasEncodingCapability = DActionPlayerCheckEncodingCapability(_playerPtr);
+            uint encodingCapability = DActionPlayerCheckEncodingCapability(_playerPtr);
             // The capability word is a bit mask: bit 0 (value 1) means full-HD encoding is
             // available, and bit 1 (value 2) means 4K encoding is available. For example, 3
             // enables both and 2 enables only 4K.
-            _encoderCapability.canEncodeFHD = ((hasEncodingCapability & 1) != 0);
-            _encoderCapability.canEncode4K = ((hasEncodingCapability & 2) != 0);
+            _encoderCapability.canEncodeFHD = ((encodingCapability & 1) != 0);
+            _encoderCapability.canEncode4K = ((encodingCapability & 2) != 0);
 
-
-            bool result = true;
 
             _initialized = true;
 
-            return result;
+            return true;
         }
 
         /// <summary>
@@ -736,7 +734,6 @@ namespace DAction360D.Player
                 Task.Run(async () => {
                     await Task.Delay(millisecondsDelay);
                     {
-                        var playerPtr = _playerPtr;
                         DActionPlayerRepaint(_playerPtr);
                     }
                 });
@@ -780,9 +777,9 @@ namespace DAction360D.Player
         {
             // WM_SIZE packs the width in the low 16 bits and the height in the high 16 bits of
             // lParam.
-            uint width = (uint)(lParam.ToInt32() & 0xffff);
-            uint height = (uint)((lParam.ToInt32() >> 16) & 0xffff);
-            resizeGLWindow((int)width, (int)height);
+            int width = lParam.ToInt32() & 0xffff;
+            int height = (lParam.ToInt32() >> 16) & 0xffff;
+            resizeGLWindow(width, height);
         }
 
         private void OnLButtonDown(IntPtr lParam)
@@ -1009,18 +1006,18 @@ namespace DAction360D.Player
         private void NotifyStatusCallback(int status, IntPtr userData)
         {
             // Status codes that do not match a PlayerStatus value are ignored.
-            PlayerStatus playerStatus = (PlayerStatus)Enum.ToObject(typeof(PlayerStatus), status);
-            if (Enum.IsDefined(typeof(PlayerStatus), playerStatus))
+            PlayerStatus newStatus = (PlayerStatus)Enum.ToObject(typeof(PlayerStatus), status);
+            if (Enum.IsDefined(typeof(PlayerStatus), newStatus))
             {
                 _targetElement.Dispatcher.BeginInvoke((Action)(() =>
                 {
-                    UpdatePlayerStates(playerStatus);
+                    UpdatePlayerStates(newStatus);
 
-                    if (playerStatus.Equals(PlayerStatus.Opened))
+                    if (newStatus.Equals(PlayerStatus.Opened))
                     {
                         UpdateZoomStatus();
                     }
-                    else if (playerStatus.Equals(PlayerStatus.Paused))
+                    else if (newStatus.Equals(PlayerStatus.Paused))
                     {
                         // Workaround: Force repaint
                         RepaintDelay(300);
@@ -1034,7 +1031,7 @@ namespace DAction360D.Player
             {
                 // Native 100-ns time is converted to milliseconds; for example, 15,000,000 becomes
                 // 1,500.
-                currentPosition = (long)(hnsTime / 10000);
+                currentPosition = hnsTime / 10000;
             }));
         }
 
@@ -1053,7 +1050,7 @@ namespace DAction360D.Player
             {
                 // The offset of the current file within the playlist, in milliseconds.
                 // currentPositionInSegment subtracts it from the playlist position.
-                _msSegmentOffset = (long)(hnsSegmentOffset / 10000);
+                _msSegmentOffset = hnsSegmentOffset / 10000;
                 UpdatePlaybackFile(filePath);
             }));
         }
@@ -1090,20 +1087,20 @@ namespace DAction360D.Player
 
                         // Could be prevented by the App if more than one movie is playing right now to prevent loading again.
                         // So don't do anything here.
-                        DActionPlayer _mainPlayer = DActionPlayer.MainInstance();
-                        DActionPlayer _cabinPlayer = DActionPlayer.CabinInstance();
-                        DActionPlayer _rearPlayer = DActionPlayer.RearInstance();
+                        DActionPlayer mainPlayer = DActionPlayer.MainInstance();
+                        DActionPlayer cabinPlayer = DActionPlayer.CabinInstance();
+                        DActionPlayer rearPlayer = DActionPlayer.RearInstance();
 
                         int playingCount = 0;
-                        if (_mainPlayer.playerStatus == PlayerStatus.Started)
+                        if (mainPlayer.playerStatus == PlayerStatus.Started)
                         {
                             ++playingCount;
                         }
-                        if (_cabinPlayer.playerStatus == PlayerStatus.Started)
+                        if (cabinPlayer.playerStatus == PlayerStatus.Started)
                         {
                             ++playingCount;
                         }
-                        if (_rearPlayer.playerStatus == PlayerStatus.Started)
+                        if (rearPlayer.playerStatus == PlayerStatus.Started)
                         {
                             ++playingCount;
                         }
@@ -1212,7 +1209,7 @@ namespace DAction360D.Player
                     filePath = attr.FilePath;
                     break;
             }
-            List<float> locations = new List<float>();
+            List<float> speeds = new List<float>();
             if (attr.Locations != null)
             {
                 foreach (var item in attr.Locations)
@@ -1221,20 +1218,20 @@ namespace DAction360D.Player
                     {
                         // -1 stands for "no speed" in the per-second array, so every second keeps
                         // its position in the list.
-                        locations.Add(-1.0f);
+                        speeds.Add(-1.0f);
                     }
                     else
                     {
-                        locations.Add((float)item.Speed);
+                        speeds.Add((float)item.Speed);
                     }
                 }
             }
 
-            DateTime _dtDateTimeStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // The same conversion is used for screenshots: seconds since 1970-01-01 UTC, with the
             // fraction truncated.
-            ulong recordedTime = (ulong)(attr.RecDate.Value - _dtDateTimeStart).TotalSeconds;
-            DActionPlayerSetFileInfo(_playerPtr, filePath, unFileIndex, recordedTime, locations.ToArray(), (UInt32)locations.Count);
+            ulong recordedTime = (ulong)(attr.RecDate.Value - unixEpoch).TotalSeconds;
+            DActionPlayerSetFileInfo(_playerPtr, filePath, unFileIndex, recordedTime, speeds.ToArray(), (UInt32)speeds.Count);
         }
 
         public override Dictionary<string, string> SpeedRateSource
@@ -1328,11 +1325,11 @@ namespace DAction360D.Player
         /// </summary>
         private void ScreenshotCompletedCallback(bool success, string outputFilePath, IntPtr userData)
         {
-            ScreenshotStatus _screenshotStatus = success ? ScreenshotStatus.Succeeded : ScreenshotStatus.Failed;
+            ScreenshotStatus completedStatus = success ? ScreenshotStatus.Succeeded : ScreenshotStatus.Failed;
             _screenshotFilePath = outputFilePath;
             _targetElement.Dispatcher.BeginInvoke((Action)(() =>
             {
-                screenshotStatus = _screenshotStatus;
+                screenshotStatus = completedStatus;
                 DActionPlayerCallbackScreenshotCompletion(_playerPtr);
             }));
         }
