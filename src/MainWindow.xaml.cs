@@ -82,8 +82,7 @@ namespace DAction360D
                 // The cache is rebuilt on demand here, after a category or list change has set it
                 // to null.
                 elements = new List<ElementHolder>();
-                DependencyObject dpo = FileListBox;
-                MakeElementCache(dpo);
+                MakeElementCache(FileListBox);
 
                 // The tree can still have no group Expanders, for example before containers are
                 // generated, so there is nothing to highlight.
@@ -142,10 +141,10 @@ namespace DAction360D
                         // The Expander's Tag is bound to the group's first item, so each holder is
                         // keyed by that item's group number and sort date.
                         ElementHolder holder = new ElementHolder((FileData)exp.Tag);
-                        var l = new List<DependencyObject>();
-                        l.Add(exp);
-                        MakeCacheTree(child, l);
-                        holder.uielements = l;
+                        var uiElements = new List<DependencyObject>();
+                        uiElements.Add(exp);
+                        MakeCacheTree(child, uiElements);
+                        holder.uielements = uiElements;
                         elements.Add(holder);
                     }
                     else
@@ -190,13 +189,11 @@ namespace DAction360D
                     DependencyObject child = VisualTreeHelper.GetChild(targetElement, i);
                     if (child is Expander)
                     {
-                        Expander exp = (Expander)child;
-                        cache.Add(exp);
+                        cache.Add(child);
                     }
                     else if (child is TextBlock)
                     {
-                        TextBlock tb = (TextBlock)child;
-                        cache.Add(tb);
+                        cache.Add(child);
                     }
                     else if (child is Image)
                     {
@@ -220,8 +217,7 @@ namespace DAction360D
         {
             // List viewのサイズが変更されたらキャッシュのキャッシング
             elements = new List<ElementHolder>();
-            DependencyObject dpo = FileListBox;
-            MakeElementCache(dpo);
+            MakeElementCache(FileListBox);
         }
 
 
@@ -433,8 +429,8 @@ namespace DAction360D
             {
                 // The group header's DataContext is read through dynamic, so a context without an
                 // Items member fails at run time rather than at compile time.
-                dynamic temp = dataContext;
-                foreach (var item in temp.Items)
+                dynamic group = dataContext;
+                foreach (var item in group.Items)
                 {
                     if (item is FileData)
                     {
@@ -472,7 +468,7 @@ namespace DAction360D
             var view_model = DataContext as MainWindowViewModel;
             // Deletion is refused outright when the view model does not allow it, matching the
             // disabled menu item.
-            if (view_model == null || !view_model.IsEnableDeleteFIle)
+            if (view_model == null || !view_model.IsEnableDeleteFile)
             {
                 return;
             }
@@ -629,7 +625,7 @@ namespace DAction360D
             {
                 return;
             }
-            delete_menu_item.IsEnabled = view_model.IsEnableDeleteFIle;
+            delete_menu_item.IsEnabled = view_model.IsEnableDeleteFile;
         }
 
         protected override void OnStateChanged(EventArgs e)

@@ -439,7 +439,7 @@ namespace DAction360D.ViewModels
             }
         }
 
-        public bool IsEnableDeleteFIle
+        public bool IsEnableDeleteFile
         {
             get
             {
@@ -1190,7 +1190,7 @@ namespace DAction360D.ViewModels
                 {
                     _OnEditMenuOpened = new DelegateCommand(() =>
                     {
-                        RaisePropertyChanged("IsEnableDeleteFIle");
+                        RaisePropertyChanged("IsEnableDeleteFile");
                         RaisePropertyChanged("IsEnableBlur");
                     });
                 }

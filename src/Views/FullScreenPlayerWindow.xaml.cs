@@ -211,10 +211,10 @@ namespace DAction360D.Views
                 int keyCode = wParam.ToInt32();
                 // This takes bits 16 to 31 of lParam. 0x2000 is bit 29, the context code that is
                 // set while Alt is held, e.g. 0x20000001 >> 16 = 0x2000.
-                int hwnd = lParam.ToInt32() >> 16;
+                int keyFlags = lParam.ToInt32() >> 16;
 
                 // 13 is the virtual-key code for Enter.
-                if ((keyCode == 13) && ((hwnd & 0x2000)!=0))    // Alt + Enter
+                if ((keyCode == 13) && ((keyFlags & 0x2000)!=0))    // Alt + Enter
                 {
                     CloseInternal();
                     return true;
@@ -320,7 +320,7 @@ namespace DAction360D.Views
             Close();
         }
 
-        #region Methodsss
+        #region Methods
         /// <summary>
         /// シークバードラッグ時の処理
         /// </summary>

@@ -62,22 +62,22 @@ namespace DAction360D.Views.UserControls
             RearPlayer = DActionPlayer.RearInstance();
             CabinPlayer = DActionPlayer.CabinInstance();
 
-            var w = (double)(WindowHostElementMain.RenderSize.Width);
-            var h = (double)(WindowHostElementMain.RenderSize.Height);
+            var w = WindowHostElementMain.RenderSize.Width;
+            var h = WindowHostElementMain.RenderSize.Height;
             // The rectangle takes its origin from the parent window position and its size from the
             // host's current render size. If this is called before layout, the size is 0x0.
             var rect = new System.Windows.Int32Rect((int)ParentWindow.Left, (int)ParentWindow.Top, (int)w, (int)h);
             if (!MainPlayer.initialize(ParentWindow, WindowHostElementMain, rect))
                 return false;
 
-            w = (double)(WindowHostElementRear.RenderSize.Width);
-            h = (double)(WindowHostElementRear.RenderSize.Height);
+            w = WindowHostElementRear.RenderSize.Width;
+            h = WindowHostElementRear.RenderSize.Height;
             rect = new System.Windows.Int32Rect((int)ParentWindow.Left, (int)ParentWindow.Top, (int)w, (int)h);
             if (!RearPlayer.initialize(ParentWindow, WindowHostElementRear, rect))
                 return false;
 
-            w = (double)(WindowHostElementCabin.RenderSize.Width);
-            h = (double)(WindowHostElementCabin.RenderSize.Height);
+            w = WindowHostElementCabin.RenderSize.Width;
+            h = WindowHostElementCabin.RenderSize.Height;
             rect = new System.Windows.Int32Rect((int)ParentWindow.Left, (int)ParentWindow.Top, (int)w, (int)h);
             if (!CabinPlayer.initialize(ParentWindow, WindowHostElementCabin, rect))
                 return false;
@@ -109,9 +109,9 @@ namespace DAction360D.Views.UserControls
                 // A WPF element can have only one parent. The full-screen window takes these same
                 // elements after the hosts release them, and this method re-attaches them when it
                 // closes.
-                WindowHostElementMain.Child = (UIElement)MainPlayer._classWin32;
-                WindowHostElementRear.Child = (UIElement)RearPlayer._classWin32;
-                WindowHostElementCabin.Child = (UIElement)CabinPlayer._classWin32;
+                WindowHostElementMain.Child = MainPlayer._classWin32;
+                WindowHostElementRear.Child = RearPlayer._classWin32;
+                WindowHostElementCabin.Child = CabinPlayer._classWin32;
             }
         }
 
@@ -261,7 +261,7 @@ namespace DAction360D.Views.UserControls
 
             bool hasMain = false, hasRear = false, hasCabin = false;
             float screenRate = 1.0f;
-            // Float.TryParse sets screenRate to 0 when the text does not parse, for example while
+            // float.TryParse sets screenRate to 0 when the text does not parse, for example while
             // the box is still empty, so the 1.0 default is set again after a failed parse. A text
             // such as "1.5x" has its "x" stripped and parses to 1.5.
             if (!float.TryParse(SpeedRate.Text.Replace("x", ""), out screenRate)) screenRate = 1.0f;
@@ -355,9 +355,7 @@ namespace DAction360D.Views.UserControls
                             case MappingTableType.Original:
                                 foreach (var player in Players)
                                     player.UpdatePrivacyFilterBlockScale(vm.PrivacyFilterScale);
-                                var play = MainPlayer;
-                                if (play != null)
-                                    play.updateRenderSettings(vm.DispSpeedLabel, vm.DispTimeLabel, vm.EnablePrivacyFilter, vm.PrivacyFilterValue, !vm.HasMovieRear, MovieType.Front, !vm.HasMovieCabin, vm.SelectMovie);
+                                MainPlayer?.updateRenderSettings(vm.DispSpeedLabel, vm.DispTimeLabel, vm.EnablePrivacyFilter, vm.PrivacyFilterValue, !vm.HasMovieRear, MovieType.Front, !vm.HasMovieCabin, vm.SelectMovie);
                                 // In Original, speed is drawn on the rear only when no cabin movie
                                 // exists. Time is drawn on the front and rear but never on the
                                 // cabin.
@@ -389,10 +387,10 @@ namespace DAction360D.Views.UserControls
                                 break;
                         }
 
-                        DActionPlayer.ScreenRecordingStatus scaen = vm.Player.screenRecordingStatus;
+                        DActionPlayer.ScreenRecordingStatus recordingStatus = vm.Player.screenRecordingStatus;
                         // A 15-pixel frame marks the player while screen recording or encoding is
                         // in progress, or while the privacy filter is on.
-                        if (scaen == DActionPlayer.ScreenRecordingStatus.InProgressRecording || scaen == DActionPlayer.ScreenRecordingStatus.InProgressEncoding || vm.EnablePrivacyFilter)
+                        if (recordingStatus == DActionPlayer.ScreenRecordingStatus.InProgressRecording || recordingStatus == DActionPlayer.ScreenRecordingStatus.InProgressEncoding || vm.EnablePrivacyFilter)
                             WindowHostElement.BorderThickness = new Thickness(15);
                         else
                             WindowHostElement.BorderThickness = new Thickness(0);
@@ -480,14 +478,12 @@ namespace DAction360D.Views.UserControls
 
         private void Thumb_DragStarted(object sender, RoutedEventArgs e)
         {
-            var vm = this.DataContext as PlayerUserControlViewModel;
             foreach (var player in Players)
                 player.setScrub(true);
         }
 
         private void Thumb_DragCompleted(object sender, RoutedEventArgs e)
         {
-            var vm = this.DataContext as PlayerUserControlViewModel;
             foreach (var player in Players)
                 player.setScrub(false);
         }
@@ -622,11 +618,11 @@ namespace DAction360D.Views.UserControls
             }
             // In Original the view model's player, which raised the change, is asked.
             DActionPlayer.ScreenRecordingStatus status = player.screenRecordingStatus;
-            var newValue = status == DActionPlayer.ScreenRecordingStatus.InProgressEncoding ||
+            var isRecording = status == DActionPlayer.ScreenRecordingStatus.InProgressEncoding ||
                            status == DActionPlayer.ScreenRecordingStatus.InProgressRecording;
-            UpdateSeekbarThumbOpacity(newValue);
+            UpdateSeekbarThumbOpacity(isRecording);
             // The view stays where the recording started until it ends.
-            CutTypePanel.IsEnabled = !newValue;
+            CutTypePanel.IsEnabled = !isRecording;
         }
 
         private void OnTableTypeChanged(object sender)
