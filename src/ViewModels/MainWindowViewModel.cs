@@ -403,19 +403,19 @@ namespace DAction360D.ViewModels
 
         public bool IsDisplayRootFolderDesktopChecked
         {
-            get { return (UserSettings.GetRootFolderShowFlg() == 0); }
+            get { return (UserSettings.GetRootFolderShowFlg() == (int)DisplayRootFolder.DESKTOP); }
             set
             {
-                UserSettings.SetRootFolderShowFlg(0);
+                UserSettings.SetRootFolderShowFlg((int)DisplayRootFolder.DESKTOP);
             }
         }
 
         public bool IsDisplayRootFolderMyComputerChecked
         {
-            get { return (UserSettings.GetRootFolderShowFlg() == 1); }
+            get { return (UserSettings.GetRootFolderShowFlg() == (int)DisplayRootFolder.MYCOMPUTER); }
             set
             {
-                UserSettings.SetRootFolderShowFlg(1);
+                UserSettings.SetRootFolderShowFlg((int)DisplayRootFolder.MYCOMPUTER);
             }
         }
 
@@ -464,8 +464,7 @@ namespace DAction360D.ViewModels
         {
             get
             {
-                Boolean isEnableBlur = false;
-                isEnableBlur = PlayerViewModel?.HasMovieReading ?? false;
+                Boolean isEnableBlur = PlayerViewModel?.HasMovieReading ?? false;
                 if (isEnableBlur)
                 {
                     isEnableBlur = PlayerViewModel?.EnablePrivacyFilter == false;
@@ -1065,7 +1064,7 @@ namespace DAction360D.ViewModels
 
             // True when at least one image goes in the left column. The cabin image is then
             // shifted right by that column's width.
-            bool isWidthCompressed = isFrontValid || isRearValid ? true : false;
+            bool isWidthCompressed = isFrontValid || isRearValid;
 
             System.Drawing.Bitmap frontBitmap = isFrontValid ? (new System.Drawing.Bitmap(frontFilepath)) : null;
             System.Drawing.Bitmap rearBitmap = isRearValid ? (new System.Drawing.Bitmap(rearFilepath)) : null;
@@ -1079,13 +1078,13 @@ namespace DAction360D.ViewModels
             // and as tall as the taller of the two sides.
             if (isWidthCompressed && isCabinValid)
             {
-                int cabinCompressedWidth = cabinBitmap.Width + (isFrontValid ? frontBitmap.Width : 0);
-                int cabinCompressedHeight = cabinBitmap.Width + (isRearValid ? rearBitmap.Width : 0);
-                resultWidth = cabinCompressedWidth > cabinCompressedHeight ? cabinCompressedWidth : cabinCompressedHeight;
+                int cabinAndFrontWidth = cabinBitmap.Width + (isFrontValid ? frontBitmap.Width : 0);
+                int cabinAndRearWidth = cabinBitmap.Width + (isRearValid ? rearBitmap.Width : 0);
+                resultWidth = cabinAndFrontWidth > cabinAndRearWidth ? cabinAndFrontWidth : cabinAndRearWidth;
 
-                int cabinWidthCompressedHeight = cabinBitmap.Height;
-                int sevenSeatsFileHeightHeight = (isFrontValid ? frontBitmap.Height : 0) + (isRearValid ? rearBitmap.Height : 0);
-                resultHeight = cabinWidthCompressedHeight > sevenSeatsFileHeightHeight ? cabinWidthCompressedHeight : sevenSeatsFileHeightHeight;
+                int cabinHeight = cabinBitmap.Height;
+                int frontAndRearHeight = (isFrontValid ? frontBitmap.Height : 0) + (isRearValid ? rearBitmap.Height : 0);
+                resultHeight = cabinHeight > frontAndRearHeight ? cabinHeight : frontAndRearHeight;
             }
             else if (isWidthCompressed && !isCabinValid)
             {
@@ -1094,8 +1093,8 @@ namespace DAction360D.ViewModels
                 resultWidth = frontWidthSize > rearWidthSize ? frontWidthSize : rearWidthSize;
 
                 int frontHeightSize = isFrontValid ? frontBitmap.Height : 0;
-                int rearHeightSize = (isFrontValid ? frontBitmap.Height : 0) + (isRearValid ? rearBitmap.Height : 0);
-                resultHeight = frontHeightSize > rearHeightSize ? rearHeightSize : rearHeightSize;
+                int frontAndRearHeight = (isFrontValid ? frontBitmap.Height : 0) + (isRearValid ? rearBitmap.Height : 0);
+                resultHeight = frontHeightSize > frontAndRearHeight ? frontAndRearHeight : frontAndRearHeight;
             }
             else
             {
@@ -1155,8 +1154,7 @@ namespace DAction360D.ViewModels
 
         private void OnEncodingProgress()
         {
-            DActionPlayer player = _PlayerViewModel.Player;
-            UpdateProgressDialog(player.encodingProgress);
+            UpdateProgressDialog(_PlayerViewModel.Player.encodingProgress);
         }
 
         #endregion
@@ -1582,7 +1580,7 @@ namespace DAction360D.ViewModels
             // Each folder type is counted once.
             var folders = files
                             // 「ママまもる」と「予約待機」はカテゴリ、一覧に表示しない
-                            .Where(x => { return (x.RecType != -1) && (x.FileType == 0); })
+                            .Where(x => { return (x.RecType != (int)RecType.NONE) && (x.FileType == (int)FileType.MOVIE); })
                             .OrderBy(x => x.RecType)
                             .Select(x => new { FolderType = x.FolderType })
                             .Distinct();
@@ -1624,7 +1622,7 @@ namespace DAction360D.ViewModels
               4.RecTimeForSortて昇順して、
               5.FileNameて昇順するため(REC_TIME_FOR_SORTが同じ場合は一般,Cabin,Rear)
             */
-            List<FileData> filedatas = _Files
+            return _Files
                 .Where(a => 
                     { 
                         if (a.FileType == fileData.FileType && a.RecType == fileData.RecType)
@@ -1639,11 +1637,8 @@ namespace DAction360D.ViewModels
                         return false;
                     }
                 )
-                .Select(a => a).ToList()
                 .OrderByDescending(a => a.RecDateForSort).ThenBy(a => a.FileType)
                 .ThenBy(a => a.RecType).ThenBy(a => a.RecTimeForSort).ThenBy(a => a.FileName).ToList();
-
-            return filedatas;
         }
 
         private List<FileData> GetFileSectionAllType(FileData fileData)
@@ -1668,9 +1663,7 @@ namespace DAction360D.ViewModels
                 .ThenBy(a => a.RecTimeForSort).ThenBy(a => a.FileName).ToList();
 
             int index = files.IndexOf(fileData);
-            List<FileData> fileDataList = files.GetRange(index, files.Count() - index);
-
-            return fileDataList;
+            return files.GetRange(index, files.Count() - index);
         }
 
         private List<FileData> GetGroupingFiles()
@@ -1682,14 +1675,14 @@ namespace DAction360D.ViewModels
 
             // 一般映像はDrivingGroupNoの最若番目の情報のみ表示
             List<FileData> general = _AllFiles
-                .Where(a => { return (a.FileType == 0); })
+                .Where(a => { return (a.FileType == (int)FileType.MOVIE); })
                 .OrderBy(x => x.RecTimeForSort)
                 .GroupBy(x => x.DrivingGroupNo)
                 .Select(x => x.First()).ToList();
 
             List<FileData> other = _AllFiles
                 .Where(a => { return (a.FileType == 1); })
-                .Select(x => x).ToList();
+                .ToList();
 
             return general.Concat(other).ToList();
         }
@@ -1775,8 +1768,7 @@ namespace DAction360D.ViewModels
             }
             else
             {
-                Category category = SelectedCategory;
-                FetchFiles(category);
+                FetchFiles(SelectedCategory);
             }
         }
 
@@ -1895,7 +1887,7 @@ namespace DAction360D.ViewModels
                     FileData file = items[index] as FileData;
                     // The next file is the next general movie (FileType 0) on the same date in
                     // list order. Other dates end playback.
-                    if (file.RecDateForSort == currentFile.RecDateForSort && file.FileType == 0)
+                    if (file.RecDateForSort == currentFile.RecDateForSort && file.FileType == (int)FileType.MOVIE)
                     {
                         // 同じ日付の動画ファイルが見つかったため、ここで検索終了
                         nextFile = file;
@@ -1942,7 +1934,7 @@ namespace DAction360D.ViewModels
             List<FileData> fileDataList = _AllFiles
                     .Where(a => { return a.DrivingGroupNo == fileData.DrivingGroupNo && a.RecDateForSort == fileData.RecDateForSort; })
                     .OrderBy(a => a.RecTimeForSort)
-                    .Select(a => a).ToList();
+                    .ToList();
 
             List<string> messages = new List<string>();
 
@@ -1996,8 +1988,7 @@ namespace DAction360D.ViewModels
 
             // The map starts at the first file of the group and receives the whole group as its
             // track.
-            MapUserControlViewModel mapViewModel = new MapUserControlViewModel(fileDataList[0], fileDataList.ToArray());
-            MapViewModel = mapViewModel;
+            MapViewModel = new MapUserControlViewModel(fileDataList[0], fileDataList.ToArray());
 
             NotifyListHeaderSelected(fileData);
         }
@@ -2057,8 +2048,7 @@ namespace DAction360D.ViewModels
             PlayerViewModel = playerViewModel;
 
             // A single file gets no track list on the map.
-            MapUserControlViewModel mapViewModel = new MapUserControlViewModel(fileData, null);
-            MapViewModel = mapViewModel;
+            MapViewModel = new MapUserControlViewModel(fileData, null);
         }
 
         #endregion
