@@ -14,10 +14,7 @@ namespace DAction360D.Common.Actions
         public static readonly DependencyProperty IsInquiryProperty =
             DependencyProperty.Register("IsInquiry", typeof(bool), typeof(WindowClosingAction), new UIPropertyMetadata { DefaultValue = true });
 
-        /// <summary>
-        /// The field name is misspelled but registers "IsClosingDisabled", which bindings use.
-        /// </summary>
-        public static readonly DependencyProperty IsCosingDisabledProperty =
+        public static readonly DependencyProperty IsClosingDisabledProperty =
             DependencyProperty.Register("IsClosingDisabled", typeof(bool), typeof(WindowClosingAction), new UIPropertyMetadata { DefaultValue = false });
 
         public static readonly DependencyProperty TitleProperty =
@@ -34,8 +31,8 @@ namespace DAction360D.Common.Actions
 
         public bool IsClosingDisabled
         {
-            get { return (bool)GetValue(IsCosingDisabledProperty); }
-            set { SetValue(IsCosingDisabledProperty, value); }
+            get { return (bool)GetValue(IsClosingDisabledProperty); }
+            set { SetValue(IsClosingDisabledProperty, value); }
         }
 
         public string Title
