@@ -1094,7 +1094,7 @@ namespace DAction360D.ViewModels
 
                 int frontHeightSize = isFrontValid ? frontBitmap.Height : 0;
                 int frontAndRearHeight = (isFrontValid ? frontBitmap.Height : 0) + (isRearValid ? rearBitmap.Height : 0);
-                resultHeight = frontHeightSize > frontAndRearHeight ? frontAndRearHeight : frontAndRearHeight;
+                resultHeight = frontHeightSize > frontAndRearHeight ? frontHeightSize : frontAndRearHeight;
             }
             else
             {
@@ -1763,8 +1763,7 @@ namespace DAction360D.ViewModels
             if (hasError)
             {
                 // ファイル削除に失敗した場合はフォルダを再読み込みする
-                string folderPath = UserSettings.GetLastSelectedFolderPath();
-                LoadFolder(folderPath);
+                LoadFolder(UserSettings.GetLastSelectedFolderPath());
             }
             else
             {
